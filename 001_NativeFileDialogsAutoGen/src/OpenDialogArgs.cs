@@ -1,0 +1,164 @@
+namespace NativeFileDialogs.AutoGen
+{
+    using global::System;
+    using global::System.Runtime.InteropServices;
+    using global::System.Security;
+    using global::System.Collections.Concurrent;
+    using CS = global::System.Runtime.CompilerServices;
+    
+    /// <remarks>
+    /// <para>The nfdopendialogu8args_t struct maintains all the arguments used</para>
+    /// <para>to create an NFD open (single and multiple) dialog.</para>
+    /// </remarks>
+    public unsafe partial class OpenDialogArgs : IDisposable
+    {
+        /// <summary>
+        /// Layout is pointer 8, uint 4 plus 4 padding, pointer 8, then a 16 byte WindowHandle,
+        /// giving 40 bytes.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, Size = 40)]
+        public struct __Internal
+        {
+            [SuppressUnmanagedCodeSecurity]
+            [DllImport("nfd", CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl,
+                EntryPoint="_ZN21nfdopendialogu8args_tC2ERKS_")]
+            internal static extern void cctor(global::System.IntPtr __instance, global::System.IntPtr _0);
+
+            /// <remarks>
+            /// <para>A series of nfdu8filteritem_t structs which define dialog filter</para>
+            /// <para>types for a given dialog. Omit this or set it to NULL for no filters.</para>
+            /// </remarks>
+            internal global::System.IntPtr filterList;
+
+            /// <remarks>
+            /// <para>The amount of elements to be pointed to by this filterlist pointer.</para>
+            /// <para>Omit this or set it to 0 for no filters</para>
+            /// </remarks>
+            internal uint filterCount;
+
+            /// <remarks>
+            /// <para>A UTF-8 encoded string to define the default path to open a dialog</para>
+            /// <para>at. Omit this or set it to NULL for no path.</para>
+            /// </remarks>
+            internal global::System.IntPtr defaultPath;
+
+            /// <remarks>
+            /// <para>Native window handles for the dialog to be a child of.</para>
+            /// <para>Omit this or leave it zero to not have the dialog be a child to some</para>
+            /// <para>parent.</para>
+            /// </remarks>
+            internal global::NativeFileDialogs.AutoGen.WindowHandle.__Internal parentWindow;
+        }
+        
+        public global::System.IntPtr __Instance { get; protected set; }
+        
+        /// <summary>
+        /// Set when DefaultPath points to a string this wrapper allocated.
+        /// </summary>
+        private bool __defaultPath_OwnsNativeMemory;
+        
+        protected bool __ownsNativeInstance;
+        
+        /// <summary>
+        /// Shared across threads; maps a native address to its registered wrapper.
+        /// </summary>
+        internal static readonly System.Collections.Concurrent.ConcurrentDictionary<IntPtr, OpenDialogArgs> NativeToManagedMap = new System.Collections.Concurrent.ConcurrentDictionary<IntPtr, OpenDialogArgs>();
+        
+        internal static void __RecordNativeToManagedMapping(IntPtr native, OpenDialogArgs managed)
+        {
+            NativeToManagedMap[native] = managed;
+        }
+        
+        internal static bool __TryGetNativeToManagedMapping(IntPtr native, out OpenDialogArgs managed)
+            => NativeToManagedMap.TryGetValue(native, out managed);
+        
+        /// <summary>
+        /// Wraps an existing native pointer without taking ownership.
+        /// </summary>
+        internal static OpenDialogArgs __CreateInstance(global::System.IntPtr native, bool skipVTables = false)
+        {
+            if (native == System.IntPtr.Zero)
+                return null;
+            return new OpenDialogArgs((OpenDialogArgs.__Internal*) native, skipVTables);
+        }
+        
+        /// <summary>
+        /// A new wrapper is registered only when saveInstance is true.
+        /// </summary>
+        internal static OpenDialogArgs __GetOrCreateInstance(global::System.IntPtr native, bool saveInstance = false, bool skipVTables = false)
+        {
+            if (native == System.IntPtr.Zero)
+                return null;
+            if (__TryGetNativeToManagedMapping(native, out OpenDialogArgs managed))
+                return managed;
+            OpenDialogArgs result = __CreateInstance(native, skipVTables);
+            if (saveInstance)
+            {
+                __RecordNativeToManagedMapping(native, result);
+            }
+            return result;
+        }
+        
+        internal static OpenDialogArgs __CreateInstance(OpenDialogArgs.__Internal native, bool skipVTables = false)
+        {
+            return new OpenDialogArgs(native, skipVTables);
+        }
+
+        /// <summary>
+        /// The copy lives in unmanaged memory and must be freed with FreeHGlobal.
+        /// </summary>
+        private static OpenDialogArgs.__Internal* __CopyValue(OpenDialogArgs.__Internal native)
+        {
+            var ret = Marshal.AllocHGlobal(sizeof(OpenDialogArgs.__Internal));
+            *(OpenDialogArgs.__Internal*) ret = native;
+            return (OpenDialogArgs.__Internal*) ret;
+        }
+
+        private OpenDialogArgs(OpenDialogArgs.__Internal native, bool skipVTables = false)
+            : this(__CopyValue(native), skipVTables)
+        {
+            __ownsNativeInstance = true;
+            __RecordNativeToManagedMapping(__Instance, this);
+        }
+        
+        /// <param name="skipVTables">Set to true to explicitly skip virtual table initialization.</param>
+        protected OpenDialogArgs(void* native, bool skipVTables = false)
+        {
+            if (native == null)
+                return;
+            __Instance = new IntPtr(native);
+        }
+        
+        /// <summary>
+        /// AllocHGlobal does not zero memory, so every field, including filterCount, is undefined
+        /// until assigned.
+        /// </summary>
+        public OpenDialogArgs()
+        {
+            __Instance = Marshal.AllocHGlobal(sizeof(global::NativeFileDialogs.AutoGen.OpenDialogArgs.__Internal));
+            __ownsNativeInstance = true;
+            __RecordNativeToManagedMapping(__Instance, this);
+        }
+        
+        /// <summary>
+        /// The raw copy shares filterList and the path pointer; an owned default path is then
+        /// reassigned so this instance holds its own string, while filterList stays shared.
+        /// </summary>
+        public OpenDialogArgs(global::NativeFileDialogs.AutoGen.OpenDialogArgs _0)
+        {
+            __Instance = Marshal.AllocHGlobal(sizeof(global::NativeFileDialogs.AutoGen.OpenDialogArgs.__Internal));
+            __ownsNativeInstance = true;
+            __RecordNativeToManagedMapping(__Instance, this);
+            *((global::NativeFileDialogs.AutoGen.OpenDialogArgs.__Internal*) __Instance) = *((global::NativeFileDialogs.AutoGen.OpenDialogArgs.__Internal*) _0.__Instance);
+            if (_0.__defaultPath_OwnsNativeMemory)
+            {
+                this.DefaultPath = _0.DefaultPath;
+            }
+        }
+        
+        public void Dispose()
+        {
+            Dispose(disposing: true, callNativeDtor: __ownsNativeInstance);
+        }
+    }
+}

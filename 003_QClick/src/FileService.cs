@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+
+/// <summary>
+/// Streams a URL to a file without buffering the whole body in memory.
+/// </summary>
+public class FileService
+{
+    private readonly HttpClient _httpClient = new HttpClient();
+
+    public async Task<bool> DownloadFileAsync(string fileUrl, string destinationPath, string? token = null)
+    {
+        try
+        {
+            // The token is set on the shared client's default headers, so it stays attached to
+            // later downloads that pass no token.
+            if (!string.IsNullOrEmpty(token))
+            {
+                // Gắn cái "chìa khóa" vào thùng thư
+                _httpClient.DefaultRequestHeaders.Authorization =
+                    new AuthenticationHeaderValue("Bearer", token);
+            }
+            // ResponseHeadersRead returns as soon as headers arrive, so the body is copied as a
+            // stream below.
+            using (var response = await _httpClient.GetAsync(fileUrl, HttpCompletionOption.ResponseHeadersRead))
+            {
+                response.EnsureSuccessStatusCode();
+                using (var streamToReadFrom = await response.Content.ReadAsStreamAsync())
+                using (var streamToWriteTo = File.Open(destinationPath, FileMode.Create))
+                {
+                    await streamToReadFrom.CopyToAsync(streamToWriteTo);
+                    return true;
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"Lỗi tải file: {ex.Message}");
+            return false;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using SharpHook.Data;
+using Avalonia.Media.Imaging;
+namespace QClick.Controllers
+{
+    public class MainController
+    {
+
+
+    }
+}

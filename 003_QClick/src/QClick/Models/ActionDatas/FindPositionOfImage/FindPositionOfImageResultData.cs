@@ -1,0 +1,7 @@
+namespace QClick.Models.ActionDatas.FindPositionOfImage
+{
+    public class FindPositionOfImageResultData
+    {
+        public Position position { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace QClick.Models.Command
+{
+    public class BotFetchTaskCommand
+    {
+    }
+}
