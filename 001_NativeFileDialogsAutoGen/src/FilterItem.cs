@@ -151,5 +151,63 @@ namespace NativeFileDialogs.AutoGen
         {
             Dispose(disposing: true, callNativeDtor: __ownsNativeInstance);
         }
+
+        /// <summary>
+        /// Frees the strings this wrapper allocated, removes the mapping, frees the instance when
+        /// owned, and zeroes __Instance so repeated calls return early.
+        /// </summary>
+        protected internal virtual void Dispose(bool disposing, bool callNativeDtor)
+        {
+            if (__Instance == IntPtr.Zero)
+                return;
+            NativeToManagedMap.TryRemove(__Instance, out FilterItem __dummy);
+            if (__name_OwnsNativeMemory)
+                Marshal.FreeCoTaskMem(((__Internal*)__Instance)->name);
+            if (__spec_OwnsNativeMemory)
+                Marshal.FreeCoTaskMem(((__Internal*)__Instance)->spec);
+            if (__ownsNativeInstance)
+                Marshal.FreeHGlobal(__Instance);
+            __Instance = IntPtr.Zero;
+        }
+
+        /// <summary>
+        /// Assigning stores a UTF-8 copy that this wrapper owns and frees on reassignment or
+        /// disposal; null stores a null pointer.
+        /// </summary>
+        public string Name
+        {
+            get
+            {
+                return CppSharp.Runtime.MarshalUtil.GetString(global::System.Text.Encoding.UTF8, ((__Internal*)__Instance)->name);
+            }
+
+            set
+            {
+                if (__name_OwnsNativeMemory)
+                    Marshal.FreeCoTaskMem(((__Internal*)__Instance)->name);
+                __name_OwnsNativeMemory = true;
+                ((__Internal*)__Instance)->name = Marshal.StringToCoTaskMemUTF8(value);
+            }
+        }
+
+        /// <summary>
+        /// Assigning stores a UTF-8 copy that this wrapper owns and frees on reassignment or
+        /// disposal; null stores a null pointer.
+        /// </summary>
+        public string Spec
+        {
+            get
+            {
+                return CppSharp.Runtime.MarshalUtil.GetString(global::System.Text.Encoding.UTF8, ((__Internal*)__Instance)->spec);
+            }
+
+            set
+            {
+                if (__spec_OwnsNativeMemory)
+                    Marshal.FreeCoTaskMem(((__Internal*)__Instance)->spec);
+                __spec_OwnsNativeMemory = true;
+                ((__Internal*)__Instance)->spec = Marshal.StringToCoTaskMemUTF8(value);
+            }
+        }
     }
 }

@@ -160,5 +160,88 @@ namespace NativeFileDialogs.AutoGen
         {
             Dispose(disposing: true, callNativeDtor: __ownsNativeInstance);
         }
+
+        /// <summary>
+        /// Frees the strings this wrapper allocated, removes the mapping, frees the instance when
+        /// owned, and zeroes __Instance so repeated calls return early.
+        /// </summary>
+        protected internal virtual void Dispose(bool disposing, bool callNativeDtor)
+        {
+            if (__Instance == IntPtr.Zero)
+                return;
+            NativeToManagedMap.TryRemove(__Instance, out OpenDialogArgs __dummy);
+            if (__defaultPath_OwnsNativeMemory)
+                Marshal.FreeCoTaskMem(((__Internal*)__Instance)->defaultPath);
+            if (__ownsNativeInstance)
+                Marshal.FreeHGlobal(__Instance);
+            __Instance = IntPtr.Zero;
+        }
+
+        /// <summary>
+        /// Points at the first filter; FilterCount says how many follow in memory. The wrapper
+        /// does not own the filter.
+        /// </summary>
+        public global::NativeFileDialogs.AutoGen.FilterItem FilterList
+        {
+            get
+            {
+                var __result0 = global::NativeFileDialogs.AutoGen.FilterItem.__GetOrCreateInstance(((__Internal*)__Instance)->filterList, false);
+                return __result0;
+            }
+
+            set
+            {
+                ((__Internal*)__Instance)->filterList = ReferenceEquals(value, null) ? global::System.IntPtr.Zero : value.__Instance;
+            }
+        }
+
+        public uint FilterCount
+        {
+            get
+            {
+                return ((__Internal*)__Instance)->filterCount;
+            }
+
+            set
+            {
+                ((__Internal*)__Instance)->filterCount = value;
+            }
+        }
+
+        /// <summary>
+        /// Assigning stores a UTF-8 copy that this wrapper owns and frees on reassignment or
+        /// disposal; null stores a null pointer.
+        /// </summary>
+        public string DefaultPath
+        {
+            get
+            {
+                return CppSharp.Runtime.MarshalUtil.GetString(global::System.Text.Encoding.UTF8, ((__Internal*)__Instance)->defaultPath);
+            }
+
+            set
+            {
+                if (__defaultPath_OwnsNativeMemory)
+                    Marshal.FreeCoTaskMem(((__Internal*)__Instance)->defaultPath);
+                __defaultPath_OwnsNativeMemory = true;
+                ((__Internal*)__Instance)->defaultPath = Marshal.StringToCoTaskMemUTF8(value);
+            }
+        }
+
+        /// <summary>
+        /// Stored by value: the getter returns a copy and the setter copies the handle in.
+        /// </summary>
+        public global::NativeFileDialogs.AutoGen.WindowHandle ParentWindow
+        {
+            get
+            {
+                return global::NativeFileDialogs.AutoGen.WindowHandle.__CreateInstance(((__Internal*)__Instance)->parentWindow);
+            }
+
+            set
+            {
+                ((__Internal*)__Instance)->parentWindow = *(global::NativeFileDialogs.AutoGen.WindowHandle.__Internal*) value.__Instance;
+            }
+        }
     }
 }

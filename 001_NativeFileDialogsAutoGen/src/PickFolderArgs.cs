@@ -147,5 +147,57 @@ namespace NativeFileDialogs.AutoGen
         {
             Dispose(disposing: true, callNativeDtor: __ownsNativeInstance);
         }
+
+        /// <summary>
+        /// Frees the strings this wrapper allocated, removes the mapping, frees the instance when
+        /// owned, and zeroes __Instance so repeated calls return early.
+        /// </summary>
+        protected internal virtual void Dispose(bool disposing, bool callNativeDtor)
+        {
+            if (__Instance == IntPtr.Zero)
+                return;
+            NativeToManagedMap.TryRemove(__Instance, out PickFolderArgs __dummy);
+            if (__defaultPath_OwnsNativeMemory)
+                Marshal.FreeCoTaskMem(((__Internal*)__Instance)->defaultPath);
+            if (__ownsNativeInstance)
+                Marshal.FreeHGlobal(__Instance);
+            __Instance = IntPtr.Zero;
+        }
+
+        /// <summary>
+        /// Assigning stores a UTF-8 copy that this wrapper owns and frees on reassignment or
+        /// disposal; null stores a null pointer.
+        /// </summary>
+        public string DefaultPath
+        {
+            get
+            {
+                return CppSharp.Runtime.MarshalUtil.GetString(global::System.Text.Encoding.UTF8, ((__Internal*)__Instance)->defaultPath);
+            }
+
+            set
+            {
+                if (__defaultPath_OwnsNativeMemory)
+                    Marshal.FreeCoTaskMem(((__Internal*)__Instance)->defaultPath);
+                __defaultPath_OwnsNativeMemory = true;
+                ((__Internal*)__Instance)->defaultPath = Marshal.StringToCoTaskMemUTF8(value);
+            }
+        }
+
+        /// <summary>
+        /// Stored by value: the getter returns a copy and the setter copies the handle in.
+        /// </summary>
+        public global::NativeFileDialogs.AutoGen.WindowHandle ParentWindow
+        {
+            get
+            {
+                return global::NativeFileDialogs.AutoGen.WindowHandle.__CreateInstance(((__Internal*)__Instance)->parentWindow);
+            }
+
+            set
+            {
+                ((__Internal*)__Instance)->parentWindow = *(global::NativeFileDialogs.AutoGen.WindowHandle.__Internal*) value.__Instance;
+            }
+        }
     }
 }

@@ -152,5 +152,34 @@ namespace NativeFileDialogs.AutoGen
                 Marshal.FreeHGlobal(__Instance);
             __Instance = IntPtr.Zero;
         }
+
+        /// <summary>
+        /// One of the WINDOW_HANDLE_TYPE values; zero leaves the dialog without a parent.
+        /// </summary>
+        public ulong Type
+        {
+            get
+            {
+                return ((__Internal*)__Instance)->type;
+            }
+
+            set
+            {
+                ((__Internal*)__Instance)->type = value;
+            }
+        }
+
+        public global::System.IntPtr Handle
+        {
+            get
+            {
+                return ((__Internal*)__Instance)->handle;
+            }
+
+            set
+            {
+                ((__Internal*)__Instance)->handle = value;
+            }
+        }
     }
 }

@@ -11,7 +11,7 @@ public static class AppPaths
     public static string GetAppConfigDirectory()
     {
 
-        string appName = "ValriVel";
+        string appName = "QClick";
         string appDataPath;
         // macOS has no roaming AppData equivalent, so the per-user Application Support folder is
         // built from the home directory instead.
@@ -44,7 +44,7 @@ public static class AppPaths
     /// </summary>
     public static string GetAppConfigDirectory(string subPath)
     {
-        string appName = "ValriVel";
+        string appName = "QClick";
         string appDataPath;
         if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
         {

@@ -3,9 +3,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Avalonia.Media;
 using AvaloniaEdit.Utils;
-using ValriVel.Globals;
-using ValriVel.Models;
-using ValriVel.Services.ScriptServices;
+using QClick.Globals;
+using QClick.Models;
+using QClick.Services.ScriptServices;
 
 /// <summary>
 /// Polls the cloud service in a loop on a worker thread until Stop is called; what runs depends on

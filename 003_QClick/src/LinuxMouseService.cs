@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using ValriVel.Services.MouseServices;
+using QClick.Services.MouseServices;
 
 /// <summary>
 /// Only the explicit IMouseService members are used through the interface, and they all throw.

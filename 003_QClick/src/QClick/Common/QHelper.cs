@@ -387,7 +387,7 @@ namespace QClick.Common
         }
 
 
-        public static string FormatBytes(long bytes)
+        public static string FormatBytes(this long bytes)
         {
             string[] sizes = { "B", "KB", "MB", "GB", "TB" };
             double len = bytes;

@@ -35,9 +35,9 @@ namespace QClick.Globals
         public static Func<Task> ApplyUpdateAsync = null;
         public static void SaveLocalData()
         {
-            var userInfo = SaveAs.Client.Desktop.UserCredentialHelper.CredentialStorage.LoadCredentials();
+            var userInfo = CredentialStorage.LoadCredentials();
             if (userInfo != null)
-                SaveAs.Client.Desktop.UserCredentialHelper.CredentialStorage.SaveCredentials(userInfo.Username, userInfo.Password, userInfo.lang, SukiColorThemeQ, ThemeVariantQ,SaveHistory);
+                CredentialStorage.SaveCredentials(userInfo.Username, userInfo.Password, userInfo.lang, SukiColorThemeQ, ThemeVariantQ,SaveHistory);
         }
 
 
@@ -126,7 +126,7 @@ namespace QClick.Globals
                             joscriptCopy.SyncAt = 0;
 
                             old_scripts[item.ReferenceId] = Newtonsoft.Json.JsonConvert.SerializeObject(joscriptCopy);
-                            var folder = Path.Combine(QClick.Common.AppPaths.GetAppConfigDirectory("resources"), item.ReferenceId);
+                            var folder = Path.Combine(AppPaths.GetAppConfigDirectory("resources"), item.ReferenceId);
                             if (!Directory.Exists(folder))
                             {
                                 Directory.CreateDirectory(folder);

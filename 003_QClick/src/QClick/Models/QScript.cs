@@ -82,5 +82,11 @@ namespace QClick.Models
 
         public List<Step> AdditionalSteps { get; set; }
 
+        /// <summary>
+        /// The script's saved file: script.json in the script's own resources folder.
+        /// </summary>
+        [JsonIgnore]
+        public string SavePath => System.IO.Path.Combine(AppPaths.GetAppConfigDirectory("resources"), ReferenceId ?? "", QClick.Globals.GlobalUserData.scriptFileName);
+
     }
 }

@@ -2,6 +2,8 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Platform.Storage;
 using Avalonia.Styling;
+using Avalonia.Markup.Xaml;
+using QClick.Globals;
 
 namespace QClick.Services.LanguageServices;
 
@@ -20,5 +22,23 @@ public class LanguageService : ILanguageService
         }
 
         return string.Empty;
+    }
+
+    /// <summary>
+    /// Swaps the application's string dictionary ("en-US" or "vi-VN") for the one of lang, so
+    /// every DynamicResource text changes at once, and remembers the choice in GlobalUserData.lang.
+    /// </summary>
+    public void SetLanguage(string lang)
+    {
+        if (Application.Current == null || string.IsNullOrWhiteSpace(lang))
+            return;
+        var dictionaries = Application.Current.Resources.MergedDictionaries;
+        var current = dictionaries.OfType<IResourceDictionary>().FirstOrDefault(d => d.ContainsKey("Auth_Login"));
+        var loaded = (IResourceProvider)AvaloniaXamlLoader.Load(new Uri($"avares://QClick/Resources/Production/Langs/{lang}.axaml"));
+        if (current != null)
+            dictionaries[dictionaries.IndexOf(current)] = loaded;
+        else
+            dictionaries.Add(loaded);
+        GlobalUserData.lang = lang;
     }
 }

@@ -1,7 +1,4 @@
-using QClick.Models.Projects.Items;
 using QClick.Services.MouseServices;
-using QClick.Core.Managers.CoreManager;
-using QClick.Services.ProjectServices;
 
 namespace QClick.Services.MainServices
 {

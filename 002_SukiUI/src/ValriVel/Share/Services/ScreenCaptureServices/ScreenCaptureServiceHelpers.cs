@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace ValriVel.Share.Services.ScreenCaptureServices;
+namespace QClick.Share.Services.ScreenCaptureServices;
 
 public static class MacOSScreenCaptureCommand
 {

@@ -8,6 +8,14 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using SukiUI.Content;
 using SukiUI.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Shapes;
+using Avalonia.Input;
+using Avalonia.Markup.Xaml;
+using System;
+using System.ComponentModel;
+using Avalonia.Media.Imaging;
+using QClick.Models;
 
 namespace SukiUI.Demo.Features.ControlsLibrary;
 
@@ -202,4 +210,219 @@ public partial class CollectionsView : UserControl
         grid.Children.Add(details);
         return grid;
     }
+
+    /// <summary>
+    /// Builds one step card entirely in code. Every binding resolves against the step item used as
+    /// the DataContext.
+    /// </summary>
+    private Control BuildStepItem()
+    {
+        var root = new StackPanel();
+
+        var card = new GlassCard();
+        root.Children.Add(card);
+
+        var menu = new ContextMenu();
+        menu.Items.Add(CreateStepMenuItem("AddNewStepCommand", "Common_AddNewStep", Icons.Plus));
+        menu.Items.Add(CreateStepMenuItem("DeleteStepCommand", "Common_DeleteStep", Icons.Cross));
+        menu.Items.Add(new Separator());
+        menu.Items.Add(CreateStepMenuItem("DuplicateStepCommand", "Common_DuplicateStep", Icons.Star));
+        menu.Items.Add(CreateStepMenuItem("Multiply5StepCommand", "Common_Multiply5Step", Icons.Star));
+        menu.Items.Add(CreateStepMenuItem("MoveStepUpCommand", "Common_MoveStepUp", Icons.ChevronUp));
+        menu.Items.Add(CreateStepMenuItem("MoveStepDownCommand", "Common_MoveStepDown", Icons.ChevronDown));
+        // The menu sits on the card, not the root panel, so right-clicking anywhere on the card
+        // opens it.
+        card.ContextMenu = menu;
+
+        // The "Auto,*,Auto" columns let the text column take the remaining width and trim with an
+        // ellipsis, while the badge and previews keep their natural sizes.
+        var grid = new Grid
+        {
+            ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto"),
+            VerticalAlignment = VerticalAlignment.Center,
+            MinHeight = 32,
+            Margin = new Thickness(5)
+        };
+        card.Content = grid;
+
+        // Step number badge
+        var indexBadge = new Border
+        {
+            Width = 26,
+            Height = 26,
+            Margin = new Thickness(0, 0, 15, 0),
+            Background = Brushes.Transparent,
+            BorderThickness = new Thickness(1),
+            CornerRadius = new CornerRadius(13),
+            VerticalAlignment = VerticalAlignment.Center,
+            HorizontalAlignment = HorizontalAlignment.Center
+        };
+        Grid.SetColumn(indexBadge, 0);
+        indexBadge.Bind(Border.BorderBrushProperty, indexBadge.GetResourceObservable("SukiPrimaryColor", ToBrush));
+
+        var indexText = new TextBlock
+        {
+            FontSize = 12,
+            FontWeight = FontWeight.Medium,
+            HorizontalAlignment = HorizontalAlignment.Center,
+            VerticalAlignment = VerticalAlignment.Center
+        };
+        indexText.Bind(TextBlock.TextProperty, new Binding("Index"));
+        indexText.Bind(TextBlock.ForegroundProperty, indexText.GetResourceObservable("SukiPrimaryColor", ToBrush));
+        indexBadge.Child = indexText;
+        grid.Children.Add(indexBadge);
+
+        // Name, description and error text
+        var textPanel = new StackPanel
+        {
+            VerticalAlignment = VerticalAlignment.Center,
+            Spacing = 0
+        };
+        Grid.SetColumn(textPanel, 1);
+
+        var nameText = new TextBlock
+        {
+            FontSize = 13,
+            FontWeight = FontWeight.SemiBold,
+            TextWrapping = TextWrapping.NoWrap,
+            TextTrimming = TextTrimming.CharacterEllipsis
+        };
+        nameText.Bind(TextBlock.TextProperty, new Binding("Name"));
+        textPanel.Children.Add(nameText);
+
+        var descriptionText = new TextBlock
+        {
+            FontSize = 11,
+            Opacity = 0.6,
+            TextWrapping = TextWrapping.NoWrap,
+            TextTrimming = TextTrimming.CharacterEllipsis,
+            Margin = new Thickness(0, 2, 0, 0)
+        };
+        descriptionText.Bind(TextBlock.TextProperty, new Binding("Description"));
+        // The line is hidden when the description is null or empty, so no blank gap is left under
+        // the name.
+        descriptionText.Bind(Visual.IsVisibleProperty, new Binding("Description") { Converter = StringConverters.IsNotNullOrEmpty });
+        textPanel.Children.Add(descriptionText);
+
+        var errorText = new TextBlock
+        {
+            FontSize = 11,
+            Opacity = 0.6,
+            Foreground = Brushes.Red,
+            TextWrapping = TextWrapping.NoWrap,
+            TextTrimming = TextTrimming.CharacterEllipsis,
+            Margin = new Thickness(0, 2, 0, 0)
+        };
+        errorText.Bind(TextBlock.TextProperty, new Binding("ErrorMessage"));
+        // The error line is likewise shown only for a non-empty ErrorMessage.
+        errorText.Bind(Visual.IsVisibleProperty, new Binding("ErrorMessage") { Converter = StringConverters.IsNotNullOrEmpty });
+        textPanel.Children.Add(errorText);
+
+        grid.Children.Add(textPanel);
+
+        // Previews
+        var previewPanel = new StackPanel
+        {
+            Orientation = Orientation.Horizontal,
+            VerticalAlignment = VerticalAlignment.Center,
+            HorizontalAlignment = HorizontalAlignment.Right,
+            Spacing = 10
+        };
+        Grid.SetColumn(previewPanel, 2);
+
+        var imageBorder = new Border
+        {
+            Width = 45,
+            Height = 32,
+            ClipToBounds = true,
+            CornerRadius = new CornerRadius(4),
+            Background = Brushes.Transparent,
+            BorderThickness = new Thickness(1)
+        };
+        imageBorder.Bind(Border.BorderBrushProperty, imageBorder.GetResourceObservable("SukiControlBorderBrush", ToBrush));
+        // The image frame is hidden when StepImage is null, so the capture preview is not pushed
+        // aside by an empty box.
+        imageBorder.Bind(Visual.IsVisibleProperty, new Binding("StepImage") { Converter = ObjectConverters.IsNotNull });
+
+        var stepImage = new Image { Stretch = Stretch.UniformToFill };
+        stepImage.Bind(Image.SourceProperty, new Binding("StepImage"));
+        imageBorder.Child = stepImage;
+        previewPanel.Children.Add(imageBorder);
+
+        var captureBorder = new Border
+        {
+            Width = 40,
+            Height = 40,
+            ClipToBounds = true,
+            Background = Brushes.Transparent,
+            CornerRadius = new CornerRadius(20),
+            BorderThickness = new Thickness(1),
+            BoxShadow = BoxShadows.Parse("0 2 5 0 #40000000")
+        };
+        captureBorder.Bind(Border.BorderBrushProperty, captureBorder.GetResourceObservable("SukiControlBorderBrush", ToBrush));
+        // The capture preview is shown only when CacheStepCodeInputData is non-null, and that same
+        // value is the image source below.
+        captureBorder.Bind(Visual.IsVisibleProperty, new Binding("CacheStepCodeInputData") { Converter = ObjectConverters.IsNotNull });
+
+        // A Canvas does not constrain or arrange its child, so the full-size capture can be offset
+        // by the transform. The border's ClipToBounds and 20 corner radius then crop it to the
+        // circle.
+        var captureCanvas = new Canvas { Width = 40, Height = 40 };
+
+        // Stretch.None keeps the capture at its natural pixel size, so ConfigDataPoint coordinates
+        // map straight onto the image for the clip and translate.
+        var captureImage = new Image { Stretch = Stretch.None };
+        captureImage.Bind(Image.SourceProperty, new Binding("CacheStepCodeInputData"));
+
+        var clip = new EllipseGeometry { RadiusX = 20, RadiusY = 20 };
+        // The clip is centred on ConfigDataPoint in the image's own coordinates, so a 20-unit
+        // circle is cut around that point of the capture, matching the 40x40 border.
+        clip.Bind(EllipseGeometry.CenterProperty, new Binding("ConfigDataPoint"), captureImage);
+        captureImage.Clip = clip;
+
+        // This resource is looked up once, while the item is built. If it is missing, the cast
+        // gives null and the X/Y bindings run without a converter.
+        var invertConverter = this.FindResource("InvertValueConverter") as IValueConverter;
+        var translate = new TranslateTransform();
+        // Each offset goes through InvertValueConverter with parameter "20", so the clipped circle
+        // is shifted back into the 40x40 canvas. For example, a point at X=100 needs an offset of
+        // 20-100 = -80, which puts the circle's left edge at 0.
+        translate.Bind(TranslateTransform.XProperty, new Binding("ConfigDataPoint.X") { Converter = invertConverter, ConverterParameter = "20" }, captureImage);
+        translate.Bind(TranslateTransform.YProperty, new Binding("ConfigDataPoint.Y") { Converter = invertConverter, ConverterParameter = "20" }, captureImage);
+        captureImage.RenderTransform = translate;
+
+        captureCanvas.Children.Add(captureImage);
+        captureBorder.Child = captureCanvas;
+        previewPanel.Children.Add(captureBorder);
+
+        grid.Children.Add(previewPanel);
+
+        return root;
+    }
+
+    private static MenuItem CreateStepMenuItem(string commandName, string headerKey, Geometry icon)
+    {
+        var item = new MenuItem
+        {
+            Icon = new PathIcon { Width = 15, Height = 15, Data = icon }
+        };
+        // A menu item's DataContext is the step, so the command is read from the enclosing
+        // ListBox's DataContext instead. The step's Id is passed as the parameter.
+        item.Bind(MenuItem.CommandProperty, new Binding($"DataContext.{commandName}")
+        {
+            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ListBox) }
+        });
+        item.Bind(MenuItem.CommandParameterProperty, new Binding("Id"));
+        // The header follows the localized resource, so it updates when the resource changes.
+        item.Bind(MenuItem.HeaderProperty, item.GetResourceObservable(headerKey));
+        return item;
+    }
+
+    /// <summary>
+    /// Theme resources such as SukiPrimaryColor can be a Color rather than a brush. A Color is
+    /// wrapped in a solid brush so it can be assigned to brush properties. Any other value,
+    /// including null, is passed through unchanged.
+    /// </summary>
+    private static object? ToBrush(object? value) =>
+        value is Color color ? new ImmutableSolidColorBrush(color) : value;
 }

@@ -6,7 +6,6 @@ using Avalonia.Data.Converters;
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using QClick.Enums;
-using SukiUI.Drawing;
 using SukiUI.Models;
 using Material.Icons;
 

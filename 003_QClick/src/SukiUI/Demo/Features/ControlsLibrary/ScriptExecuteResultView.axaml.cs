@@ -14,10 +14,26 @@ using Avalonia.Xaml.Interactivity;
 using QClick.Enums;
 using SukiUI.Content;
 using SukiUI.Controls;
+using Avalonia.Markup.Xaml;
+using Avalonia.Collections;
+using System.Runtime.CompilerServices;
 
 namespace SukiUI.Demo.Features.ControlsLibrary;
+/// <summary>
+/// Interaction logic for ScriptExecuteResultView.xaml
+/// </summary>
 public partial class ScriptExecuteResultView : UserControl
 {
+    public ScriptExecuteResultView()
+    {
+        InitializeComponent();
+    }
+
+    /// <summary>
+    /// One history card; the list's item template.
+    /// </summary>
+    private static Control CreateHistoryItem() => (Control)XamlClosure_18.Build_3(null);
+
     private void InitializeComponent()
     {
         var nameScope = new NameScope();
@@ -331,4 +347,16 @@ public partial class ScriptExecuteResultView : UserControl
         HorizontalContentAlignment = HorizontalAlignment.Center,
         [!ContentControl.ContentProperty] = new DynamicResourceExtension(contentKey)
     };
+
+    private static object CreatePropertyGridTemplateSelector()
+    {
+        // Each call builds a new selector with UseSukiHost enabled for its editors.
+        return new PropertyGridTemplateSelector { UseSukiHost = true };
+    }
+
+    private static object CreateInvertValueConverter()
+    {
+        // Returns a fresh converter on every call; none is cached.
+        return new InvertValueConverter();
+    }
 }

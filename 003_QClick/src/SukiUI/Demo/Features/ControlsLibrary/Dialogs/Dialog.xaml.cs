@@ -3,6 +3,7 @@ using Avalonia.Controls.Notifications;
 using Avalonia.Interactivity;
 using CommunityToolkit.Mvvm.Input;
 using SukiUI.Controls;
+using SukiUI.Dialogs;
 using SukiUI.Models;
 
 namespace SukiUI.Demo.Features.ControlsLibrary.Dialogs;

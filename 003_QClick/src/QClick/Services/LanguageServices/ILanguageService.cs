@@ -1,0 +1,6 @@
+namespace QClick.Services.LanguageServices;
+
+public interface ILanguageService
+{
+    string GetString(string key);
+}
