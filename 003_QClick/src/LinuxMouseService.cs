@@ -32,6 +32,11 @@ public class LinuxMouseService : IMouseService
         throw new PlatformNotSupportedException();
     }
 
+    void IMouseService.MiddleClick(int x, int y)
+    {
+        throw new PlatformNotSupportedException();
+    }
+
     void IMouseService.HoverTo(int x, int y)
     {
         throw new PlatformNotSupportedException();

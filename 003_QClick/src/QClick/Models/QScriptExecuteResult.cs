@@ -185,6 +185,13 @@ namespace QClick.Models
         }
 
         /// <summary>
+        /// The run's own folder (histories/ID in the app's folder): its log and, when history is
+        /// saved, its screenshots. Reading it does not create the folder.
+        /// </summary>
+        [JsonIgnore]
+        public string FolderPath => System.IO.Path.Combine(AppPaths.GetAppConfigDirectory("histories"), ID ?? string.Empty);
+
+        /// <summary>
         /// Newtonsoft uses the parameterless constructor, so a deserialized result does not get the
         /// new ID and start time set below.
         /// </summary>

@@ -13,8 +13,19 @@ namespace QClick.Services;
 /// </summary>
 public class QBot(IMouseService mouseService, IKeyboardService keyboardService, IScreenCaptureService screenCaptureService, IImageProcessService imageProcessService, ILanguageService languageService, QClickApiService apiService)
 {
-    public Task ExecuteScript(QScript script)
-    {
-        throw new NotImplementedException("Issue 6: Running a scenario: QBot, stop, hotkeys, run records");
-    }
+    private const string FilledBy = "Issue 6: Running a scenario: QBot, stop, hotkeys, run records";
+
+    /// <summary>
+    /// True from the start of a run to its end; IsRunningChanged tells each change.
+    /// </summary>
+    public bool IsRunning { get; private set; }
+
+    public event EventHandler? IsRunningChanged;
+
+    public Task ExecuteScript(QScript script) => throw new NotImplementedException(FilledBy);
+
+    /// <summary>
+    /// Ends the current run as Cancel.
+    /// </summary>
+    public void Stop() => throw new NotImplementedException(FilledBy);
 }

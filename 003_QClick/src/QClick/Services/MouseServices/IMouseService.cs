@@ -7,6 +7,7 @@ public interface IMouseService
 {
     void LeftClick(int x, int y);
     void RightClick(int x, int y);
+    void MiddleClick(int x, int y);
     void HoverTo(int x, int y);
     void ScrollUp(int x);
     void ScrollDown(int x);

@@ -8,6 +8,7 @@ public class MacOSMouseService : IMouseService
 
     public void LeftClick(int x, int y) => throw new NotImplementedException(FilledBy);
     public void RightClick(int x, int y) => throw new NotImplementedException(FilledBy);
+    public void MiddleClick(int x, int y) => throw new NotImplementedException(FilledBy);
     public void HoverTo(int x, int y) => throw new NotImplementedException(FilledBy);
     public void ScrollUp(int x) => throw new NotImplementedException(FilledBy);
     public void ScrollDown(int x) => throw new NotImplementedException(FilledBy);
