@@ -56,6 +56,7 @@ public partial class App : Application
             window.AccountPage.DataContext = login;
             window.ScenariosPage.DataContext = new CollectionsViewModel(qbot);
             window.HistoryPage.DataContext = ScriptExecuteResultViewModel.Instance;
+            ScriptExecuteResultViewModel.Instance.ApiService = apiService;
             window.SettingsPage.DataContext = new ThemingViewModel();
             window.Opened += async (_, _) =>
             {

@@ -158,6 +158,7 @@ namespace QClick.Globals
                 scripts_result = getFromFile;
                 if (getFromFile.Count > 0)
                     ScriptExecuteResultViewModel.Instance.SelectedScriptsResult = getFromFile[0];
+                await ScriptExecuteResultViewModel.Instance.Refresh();
             }
         }
 

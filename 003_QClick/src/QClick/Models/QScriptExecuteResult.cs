@@ -6,6 +6,7 @@ using QClick.Common;
 using QClick.Enums;
 using QClick.Globals;
 using QClick.Services.ImageProcessServices;
+using QClick.Services.LanguageServices;
 using QClickServer.Models;
 using SukiUI;
 using SukiUI.Helpers;
@@ -20,6 +21,11 @@ namespace QClick.Models
         public string ScriptCode { get; set; }
         public bool IsRunOnCloud { get; set; }
         public bool AlreadySync { get; set; }
+        /// <summary>
+        /// Where the run took place, for the history card.
+        /// </summary>
+        [JsonIgnore]
+        public string Source => new LanguageService().GetString(IsRunOnCloud ? "Common_SourceCloud" : "Common_SourceLocal");
         /// <summary>
         /// A tick value, by the same convention as the other long time fields here.
         /// </summary>

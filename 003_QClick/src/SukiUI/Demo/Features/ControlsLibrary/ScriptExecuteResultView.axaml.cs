@@ -134,6 +134,13 @@ public partial class ScriptExecuteResultView : UserControl
                                                         [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("SukiLowText"),
                                                         Opacity = 0.7
                                                     }
+                                                    ,new TextBlock
+                                                    {
+                                                        [!TextBlock.TextProperty] = new Binding("TotalHistorySizeText"),
+                                                        FontSize = 12,
+                                                        [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("SukiLowText"),
+                                                        Opacity = 0.7
+                                                    }
                                                 }
                                             }
                                         }
@@ -147,7 +154,7 @@ public partial class ScriptExecuteResultView : UserControl
                             [Grid.RowProperty] = 1,
                             MinWidth = 520,
                             [!ItemsControl.ItemsSourceProperty] = new Binding("Histories"),
-                            [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedHistory"),
+                            [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedScriptsResult"),
                             Background = new ImmutableSolidColorBrush(0x00FFFFFF),
                             ItemTemplate = new FuncDataTemplate<object>((_, _) => CreateHistoryItem())
                         }
@@ -199,7 +206,7 @@ public partial class ScriptExecuteResultView : UserControl
                                                                         {
                                                                             new TextBlock
                                                                             {
-                                                                                [!TextBlock.TextProperty] = new Binding("SelectedHistory.ScriptName"),
+                                                                                [!TextBlock.TextProperty] = new Binding("SelectedScriptsResult.ScriptTitle"),
                                                                                 FontWeight = FontWeight.Bold,
                                                                                 VerticalAlignment = VerticalAlignment.Center
                                                                             }
@@ -223,17 +230,17 @@ public partial class ScriptExecuteResultView : UserControl
                                                                             CreateStatusInfoBar("StatusCancel", ScriptExecuteResultStatus.Cancel, NotificationType.Warning, enumToBoolConverter)
                                                                         }
                                                                     },
-                                                                    CreateDetailRow(CreateResourceLabel("LblSchedulerAt"), "SchedulerAt"),
-                                                                    CreateDetailRow(CreateResourceLabel("LblStartTime"), "StartTime"),
-                                                                    CreateDetailRow(CreateResourceLabel("LblNotes"), "Notes"),
-                                                                    CreateDetailRow(CreateResourceLabel("LblEndTime"), "EndTime"),
-                                                                    CreateDetailRow(CreateResourceLabel("LblTotalDuration"), "TotalDuration"),
-                                                                    CreateDetailRow(CreateResourceLabel("LblTotalStepsConfig"), "TotalStepsConfig"),
-                                                                    CreateDetailRow(CreateResourceLabel("LblTotalStepsActual"), "TotalStepsActual"),
-                                                                    CreateDetailRow(CreateResourceLabel("LblScriptID"), "ScriptID"),
-                                                                    CreateDetailRow(CreateResourceLabel("LblShortCode"), "ShortCode"),
+                                                                    CreateDetailRow(CreateResourceLabel("LblSchedulerAt"), "SchedulerAtText"),
+                                                                    CreateDetailRow(CreateResourceLabel("LblStartTime"), "StartAtText"),
+                                                                    CreateDetailRow(CreateResourceLabel("LblNotes"), "Message"),
+                                                                    CreateDetailRow(CreateResourceLabel("LblEndTime"), "FinalAtText"),
+                                                                    CreateDetailRow(CreateResourceLabel("LblTotalDuration"), "TotalTimeExecuteText"),
+                                                                    CreateDetailRow(CreateResourceLabel("LblTotalStepsConfig"), "TotalStep"),
+                                                                    CreateDetailRow(CreateResourceLabel("LblTotalStepsActual"), "TotalStepExecute"),
+                                                                    CreateDetailRow(CreateResourceLabel("LblScriptID"), "ScriptReferenceID"),
+                                                                    CreateDetailRow(CreateResourceLabel("LblShortCode"), "ScriptCode"),
                                                                     CreateDetailRow(new TextBlock { Text = "Token" }, "Token"),
-                                                                    CreateDetailRow(CreateResourceLabel("LblSizeHistory"), "SizeHistory"),
+                                                                    CreateDetailRow(CreateResourceLabel("LblSizeHistory"), "SizeInBytesText"),
                                                                     new UniformGrid
                                                                     {
                                                                         Columns = 2,
@@ -273,14 +280,14 @@ public partial class ScriptExecuteResultView : UserControl
 
     /// <summary>
     /// Builds one of several stacked bars; each bar's visibility goes through the converter with
-    /// its own status as the parameter, so which bar shows depends on SelectedHistory.Status.
+    /// its own status as the parameter, so which bar shows depends on SelectedScriptsResult.Status.
     /// </summary>
     private static InfoBar CreateStatusInfoBar(string titleKey, ScriptExecuteResultStatus status, NotificationType? severity, IValueConverter? converter)
     {
         var infoBar = new InfoBar
         {
             [!InfoBar.TitleProperty] = new DynamicResourceExtension(titleKey),
-            [!Visual.IsVisibleProperty] = new Binding("SelectedHistory.Status")
+            [!Visual.IsVisibleProperty] = new Binding("SelectedScriptsResult.Status")
             {
                 Converter = converter,
                 ConverterParameter = status
@@ -311,7 +318,7 @@ public partial class ScriptExecuteResultView : UserControl
         label.FontWeight = FontWeight.Normal;
         label[!TextBlock.ForegroundProperty] = new DynamicResourceExtension("SukiLowText");
 
-        // The value path sits under SelectedHistory, so every row updates when the selection
+        // The value path sits under SelectedScriptsResult, so every row updates when the selection
         // changes.
         return new Panel
         {
@@ -322,7 +329,7 @@ public partial class ScriptExecuteResultView : UserControl
                 {
                     VerticalAlignment = VerticalAlignment.Center,
                     HorizontalAlignment = HorizontalAlignment.Right,
-                    [!TextBlock.TextProperty] = new Binding($"SelectedHistory.{valuePath}"),
+                    [!TextBlock.TextProperty] = new Binding($"SelectedScriptsResult.{valuePath}"),
                     FontWeight = FontWeight.Normal,
                     [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("SukiLowText")
                 }

@@ -17,8 +17,8 @@ public partial class ScriptExecuteResultView : UserControl
     {
         /// <summary>
         /// Builds one result card per list item; every binding without a RelativeSource resolves
-        /// against the item's own DataContext, so the item must expose Index, ScriptName,
-        /// StartTime, Duration, Source, ResultBrush, ResultMessage, IsRunning and TaskId.
+        /// against the item's own DataContext, so the item must expose ScriptCode, ScriptTitle,
+        /// StartAtText, TotalTimeExecuteText, Source, StatusColor, StatusName, IsShowCancelTask and ID.
         /// </summary>
         public static object Build_3(IServiceProvider serviceProvider)
         {
@@ -41,31 +41,31 @@ public partial class ScriptExecuteResultView : UserControl
             card.ContextMenu = contextMenu;
 
             // The command is looked up on the enclosing ListBox's DataContext rather than on the
-            // item, so this view only works when hosted inside a ListBox whose view model has
+            // item (through the logical tree: the menu's popup is outside the list's visuals), so this view only works when hosted inside a ListBox whose view model has
             // DeleteHistoryCommand; outside one the binding finds no source and the item does
             // nothing.
             var deleteItem = new MenuItem
             {
                 [!MenuItem.CommandProperty] = new Binding("DataContext.DeleteHistoryCommand")
                 {
-                    RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ListBox) }
+                    RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ListBox), Tree = TreeType.Logical }
                 },
-                [!MenuItem.CommandParameterProperty] = new Binding("TaskId"),
+                [!MenuItem.CommandParameterProperty] = new Binding("ID"),
                 [!MenuItem.HeaderProperty] = new DynamicResourceExtension("Common_DeleteHistory"),
                 Icon = new PathIcon { Width = 15.0, Height = 15.0, Data = Icons.Cross }
             };
             contextMenu.Items.Add(deleteItem);
 
-            // Visible only while IsRunning is true, so cancellation cannot be requested for a
+            // Visible only while IsShowCancelTask is true, so cancellation cannot be requested for a
             // finished entry.
             var cancelItem = new MenuItem
             {
-                [!Visual.IsVisibleProperty] = new Binding("IsRunning"),
+                [!Visual.IsVisibleProperty] = new Binding("IsShowCancelTask"),
                 [!MenuItem.CommandProperty] = new Binding("DataContext.RequestCancelTaskCommand")
                 {
-                    RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ListBox) }
+                    RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ListBox), Tree = TreeType.Logical }
                 },
-                [!MenuItem.CommandParameterProperty] = new Binding("TaskId"),
+                [!MenuItem.CommandParameterProperty] = new Binding("ID"),
                 [!MenuItem.HeaderProperty] = new DynamicResourceExtension("Common_RequestCancelTask"),
                 Icon = new PathIcon { Width = 15.0, Height = 15.0, Data = Icons.Cancel }
             };
@@ -93,7 +93,7 @@ public partial class ScriptExecuteResultView : UserControl
                 FontSize = 11.0,
                 FontWeight = FontWeight.Bold,
                 [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("SukiPrimaryColor"),
-                [!TextBlock.TextProperty] = new Binding("Index"),
+                [!TextBlock.TextProperty] = new Binding("ScriptCode"),
                 Margin = new Thickness(0, 0, 20, 0),
                 MinWidth = 45.0,
                 MaxWidth = 45.0,
@@ -114,7 +114,7 @@ public partial class ScriptExecuteResultView : UserControl
             {
                 FontSize = 14.0,
                 FontWeight = FontWeight.SemiBold,
-                [!TextBlock.TextProperty] = new Binding("ScriptName"),
+                [!TextBlock.TextProperty] = new Binding("ScriptTitle"),
                 TextTrimming = TextTrimming.CharacterEllipsis,
                 VerticalAlignment = VerticalAlignment.Center
             });
@@ -130,7 +130,7 @@ public partial class ScriptExecuteResultView : UserControl
             {
                 FontSize = 11.0,
                 Opacity = 0.6,
-                [!TextBlock.TextProperty] = new Binding("StartTime"),
+                [!TextBlock.TextProperty] = new Binding("StartAtText"),
                 TextWrapping = TextWrapping.NoWrap,
                 TextTrimming = TextTrimming.CharacterEllipsis,
                 VerticalAlignment = VerticalAlignment.Center
@@ -140,7 +140,7 @@ public partial class ScriptExecuteResultView : UserControl
             {
                 FontSize = 11.0,
                 Opacity = 0.6,
-                [!TextBlock.TextProperty] = new Binding("Duration"),
+                [!TextBlock.TextProperty] = new Binding("TotalTimeExecuteText"),
                 VerticalAlignment = VerticalAlignment.Center
             });
             infoPanel.Children.Add(new TextBlock { Text = "|", FontSize = 11.0, Opacity = 0.3, VerticalAlignment = VerticalAlignment.Center });
@@ -154,14 +154,14 @@ public partial class ScriptExecuteResultView : UserControl
                 VerticalAlignment = VerticalAlignment.Center
             });
 
-            // Colour comes from the item's ResultBrush, so the outcome colouring is decided by the
+            // Colour comes from the item's StatusColor, so the outcome colouring is decided by the
             // view model, not by this view.
             detailsPanel.Children.Add(new TextBlock
             {
                 FontSize = 11.0,
                 Opacity = 0.6,
-                [!TextBlock.ForegroundProperty] = new Binding("ResultBrush"),
-                [!TextBlock.TextProperty] = new Binding("ResultMessage"),
+                [!TextBlock.ForegroundProperty] = new Binding("StatusColor"),
+                [!TextBlock.TextProperty] = new Binding("StatusName"),
                 TextWrapping = TextWrapping.NoWrap,
                 FontWeight = FontWeight.Bold,
                 TextTrimming = TextTrimming.CharacterEllipsis,
