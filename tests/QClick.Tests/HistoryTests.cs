@@ -60,7 +60,7 @@ public class HistoryTests
     [AvaloniaFact]
     public async Task Histories_follow_the_saved_records_newest_first_the_last_100()
     {
-        var saved = Enumerable.Range(0, 102).Select(i => new QScriptExecuteResult { ID = "id" + i, ScriptTitle = "run " + i, StartAt = 1000 + i }).ToList();
+        var saved = Enumerable.Range(50, 102).Select(i => new QScriptExecuteResult { ID = "id" + i % 102, ScriptTitle = "run " + i % 102, StartAt = 1000 + i % 102 }).ToList();
         await ResourceFileHelper.SaveJsonToFile(saved, "history-user_results.json");
 
         await GlobalUserData.LoadAllResult();
@@ -69,10 +69,13 @@ public class HistoryTests
         Assert.Equal("run 101", _vm.Histories[0].ScriptTitle);
         Assert.Equal("run 2", _vm.Histories[^1].ScriptTitle);
         Assert.Equal("(102)", _vm.HistoryCountText);
-        Assert.True(Shows("run 101"));
+        Assert.True(Shows("run 50"));
+        Assert.Same(_vm.SelectedScriptsResult, _window.GetVisualDescendants().OfType<ListBox>().Single().SelectedItem);
         GlobalUserData.scripts_result.Clear();
         Assert.Empty(_vm.Histories);
         Assert.Null(_vm.SelectedScriptsResult);
+        Dispatcher.UIThread.RunJobs();
+        Assert.DoesNotContain(_window.GetVisualDescendants().OfType<InfoBar>(), b => b.IsVisible);
     }
 
     [AvaloniaTheory]

@@ -280,7 +280,8 @@ public partial class ScriptExecuteResultView : UserControl
 
     /// <summary>
     /// Builds one of several stacked bars; each bar's visibility goes through the converter with
-    /// its own status as the parameter, so which bar shows depends on SelectedScriptsResult.Status.
+    /// its own status as the parameter, so which bar shows depends on SelectedScriptsResult.Status
+    /// (none without a selected run).
     /// </summary>
     private static InfoBar CreateStatusInfoBar(string titleKey, ScriptExecuteResultStatus status, NotificationType? severity, IValueConverter? converter)
     {
@@ -290,7 +291,8 @@ public partial class ScriptExecuteResultView : UserControl
             [!Visual.IsVisibleProperty] = new Binding("SelectedScriptsResult.Status")
             {
                 Converter = converter,
-                ConverterParameter = status
+                ConverterParameter = status,
+                FallbackValue = false
             },
             IsClosable = false
         };

@@ -55,7 +55,9 @@ public partial class ScriptExecuteResultViewModel : ViewModelBase
             _watched = GlobalUserData.scripts_result;
             _watched.CollectionChanged += OnResultsChanged;
         }
+        // Cleared first: the list takes the selection again from its new items.
         var selected = SelectedScriptsResult;
+        SelectedScriptsResult = null;
         OnPropertyChanged(nameof(Histories));
         OnPropertyChanged(nameof(HistoryCountText));
         SelectedScriptsResult = selected != null && Histories.Contains(selected) ? selected : Histories.FirstOrDefault();
@@ -110,7 +112,6 @@ public partial class ScriptExecuteResultViewModel : ViewModelBase
         record.Status = ScriptExecuteResultStatus.Cancel;
         GlobalUserData.UpdateExecuteScriptResult();
         await Refresh();
-        OnPropertyChanged(nameof(SelectedScriptsResult));
     }
 
     /// <summary>
