@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
@@ -8,6 +9,7 @@ using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
+using Avalonia.Threading;
 using QClick.Common;
 using QClick.Consts;
 using QClick.Globals;
@@ -19,7 +21,9 @@ using QClick.Services.ScriptServices;
 using SukiUI.Demo.Features.ControlsLibrary;
 using SukiUI.Demo.Features.Dashboard;
 using SukiUI.Demo.Features.Theming;
+using SharpHook.Data;
 using SukiUI.Dialogs;
+using SukiUI.Toasts;
 
 namespace QClick;
 
@@ -54,7 +58,8 @@ public partial class App : Application
             var login = new LoginViewModel(apiService, fileService, languageService, new SukiDialogManager(), updateUrl);
             var window = new MainWindow();
             window.AccountPage.DataContext = login;
-            window.ScenariosPage.DataContext = new CollectionsViewModel(qbot);
+            var scenarios = new CollectionsViewModel(qbot);
+            window.ScenariosPage.DataContext = scenarios;
             window.HistoryPage.DataContext = ScriptExecuteResultViewModel.Instance;
             window.SettingsPage.DataContext = new ThemingViewModel();
             window.Opened += async (_, _) =>
@@ -73,10 +78,45 @@ public partial class App : Application
                 hotkeyService.Dispose();
             };
             backgroundService.Start();
+            hotkeyService.OnHotkeyTriggered = DoubleTapHotkeys(qbot, scenarios, languageService);
             _ = hotkeyService.Start();
         }
 
         base.OnFrameworkInitializationCompleted();
+    }
+
+    /// <summary>
+    /// F2 released twice within a second runs the selected scenario, Escape twice stops the run;
+    /// a toast says so. The hook calls from its own thread.
+    /// </summary>
+    private static Action<KeyCode> DoubleTapHotkeys(QBot qbot, CollectionsViewModel scenarios, LanguageService languageService)
+    {
+        var lastRelease = new Dictionary<KeyCode, DateTime>();
+        return key =>
+        {
+            var now = DateTime.UtcNow;
+            var twice = lastRelease.TryGetValue(key, out var last) && now - last <= TimeSpan.FromSeconds(1);
+            lastRelease[key] = twice ? DateTime.MinValue : now;
+            if (!twice)
+                return;
+            Dispatcher.UIThread.Post(() =>
+            {
+                var notification = key switch
+                {
+                    KeyCode.VcF2 when scenarios.SelectedScripts != null && !qbot.IsRunning => "Notification_AutoStart",
+                    KeyCode.VcEscape when qbot.IsRunning => "Notification_AutoStop",
+                    _ => null,
+                };
+                if (notification == null)
+                    return;
+                new SukiToastManager().CreateInfoToast().WithTitle(languageService.GetString("Notification"))
+                    .WithContent(languageService.GetString(notification)).Queue();
+                if (key == KeyCode.VcF2)
+                    scenarios.ExecuteCommand.Execute(null);
+                else
+                    qbot.Stop();
+            });
+        };
     }
 
     /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for QClick's cloud service (sign-in, update feed), in memory, for runs and tests on
+// Stand-in for QClick's cloud service (sign-in, update feed, e-mail to oneself, scripts' run times), in memory, for runs and tests on
 // this machine. Usage:
 //   dotnet run --project stubs/QClickServer -- --urls http://127.0.0.1:5099 \
 //       --account EMAIL:PASSWORD [--account ...] [--latest-version 1.0.1]
@@ -82,6 +82,29 @@ app.MapGet("releases/download/{version}/{file}", (string version, string file, S
     return Results.File(zipBytes.ToArray(), "application/zip", $"QClick-{version}.zip");
 });
 
+// E-mail to oneself: SendEmailCommand {title, body, user_id} from a signed-in user ->
+// {is_success, message, token}. Sends no mail: the server's log records it.
+app.MapPost("api/home/email-to-myself", async (HttpRequest request, Store store, ILogger<Store> log) =>
+{
+    var account = SignedIn(request, store);
+    if (account == null) return Results.Unauthorized();
+    var body = await ReadJson<EmailRequest>(request);
+    if (body == null) return Results.BadRequest(new { message = "A JSON body {title, body, user_id} is expected." });
+    log.LogInformation("E-mail to {Email}: {Title}\n{Body}", account.Email, body.title, body.body);
+    return Results.Ok(new { is_success = true, message = $"Recorded for {account.Email}", token = body.token });
+});
+
+// A script's last run time: {reference_id} from a signed-in user -> true.
+app.MapPost("api/home/update-script-execute-time", async (HttpRequest request, Store store) =>
+{
+    var account = SignedIn(request, store);
+    if (account == null) return Results.Unauthorized();
+    var body = await ReadJson<ScriptExecuteTimeRequest>(request);
+    if (string.IsNullOrEmpty(body?.reference_id)) return Results.BadRequest(new { message = "A JSON body {reference_id} is expected." });
+    store.SetScriptExecuteTime(account, body.reference_id, DateTime.UtcNow.Ticks);
+    return Results.Ok(true);
+});
+
 app.Run();
 return 0;
 
@@ -98,6 +121,17 @@ static async Task<T?> ReadJson<T>(HttpRequest request) where T : class
     }
 }
 
+// The account of the request's Bearer token, or null.
+static Account? SignedIn(HttpRequest request, Store store)
+{
+    var header = request.Headers.Authorization.ToString();
+    return header.StartsWith("Bearer ", StringComparison.Ordinal) ? store.FindByToken(header["Bearer ".Length..]) : null;
+}
+
 record LoginRequest(string? email, string? password);
 
 record UserTypeRequest(string? email, int user_type);
+
+record EmailRequest(string? title, string? body, string? user_id, long token);
+
+record ScriptExecuteTimeRequest(string? reference_id);

@@ -26,6 +26,7 @@ public class Store(IEnumerable<Account> accounts, string? latestVersion)
     private readonly Dictionary<string, Account> _accounts =
         accounts.ToDictionary(account => account.Email, StringComparer.OrdinalIgnoreCase);
     private readonly Dictionary<string, Account> _tokens = new();
+    private readonly Dictionary<(string UserId, string ReferenceId), long> _scriptExecuteTimes = new();
 
     public string? LatestVersion { get; } = latestVersion;
 
@@ -54,5 +55,18 @@ public class Store(IEnumerable<Account> accounts, string? latestVersion)
     public Account? FindAccount(string? email)
     {
         lock (_lock) return email != null && _accounts.TryGetValue(email, out var account) ? account : null;
+    }
+
+    public Account? FindByToken(string token)
+    {
+        lock (_lock) return _tokens.GetValueOrDefault(token);
+    }
+
+    /// <summary>
+    /// When the account's script (by reference id) last ran, in UTC ticks.
+    /// </summary>
+    public void SetScriptExecuteTime(Account account, string referenceId, long ticks)
+    {
+        lock (_lock) _scriptExecuteTimes[(account.UserId, referenceId)] = ticks;
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -517,6 +518,71 @@ public class ImageProcessService : IImageProcessService
 
         // Reached on any platform other than Windows or macOS, including Linux.
         throw new PlatformNotSupportedException("Hệ điều hành hiện tại không hỗ trợ OCR mặc định.");
+    }
+
+    /// <summary>
+    /// The recognized words with the centre of each one's box (image pixels), on the same OCR
+    /// engines as RecognizeTextFromImage: Windows OCR, else Tesseract on older Windows; none on
+    /// macOS; other systems are not supported.
+    /// </summary>
+    public async Task<List<(string Text, Position Position)>> RecognizeWordsFromImage(byte[] imageBytes)
+    {
+        if (OperatingSystem.IsWindows())
+        {
+            if (Environment.OSVersion.Version.Major >= 10)
+            {
+                return await RecognizeWordsWindows(imageBytes);
+            }
+            return RecognizeWordsTesseract(imageBytes);
+        }
+        if (OperatingSystem.IsMacOS())
+        {
+            return [];
+        }
+        throw new PlatformNotSupportedException("Hệ điều hành hiện tại không hỗ trợ OCR mặc định.");
+    }
+
+    private async Task<List<(string Text, Position Position)>> RecognizeWordsWindows(byte[] imageBytes)
+    {
+        using var stream = new MemoryStream(imageBytes).AsRandomAccessStream();
+        var decoder = await BitmapDecoder.CreateAsync(stream);
+        using var softwareBitmap = await decoder.GetSoftwareBitmapAsync();
+        var ocrEngine = OcrEngine.TryCreateFromUserProfileLanguages();
+        if (ocrEngine == null)
+        {
+            return [];
+        }
+        var result = await ocrEngine.RecognizeAsync(softwareBitmap);
+        return result.Lines.SelectMany(line => line.Words)
+            .Select(word => (word.Text, new Position
+            {
+                x = (int)(word.BoundingRect.X + word.BoundingRect.Width / 2),
+                y = (int)(word.BoundingRect.Y + word.BoundingRect.Height / 2),
+            }))
+            .ToList();
+    }
+
+    private List<(string Text, Position Position)> RecognizeWordsTesseract(byte[] imageBytes)
+    {
+        using var engine = new TesseractEngine(
+            Path.Combine(AppContext.BaseDirectory, "tessdata"),
+            "vie+eng",
+            EngineMode.LstmOnly);
+
+        using var pix = Pix.LoadFromMemory(imageBytes);
+        using var page = engine.Process(pix, PageSegMode.Auto);
+        using var iterator = page.GetIterator();
+        var words = new List<(string Text, Position Position)>();
+        iterator.Begin();
+        do
+        {
+            var text = iterator.GetText(PageIteratorLevel.Word)?.Trim();
+            if (!string.IsNullOrEmpty(text) && iterator.TryGetBoundingBox(PageIteratorLevel.Word, out var box))
+            {
+                words.Add((text, new Position { x = box.X1 + box.Width / 2, y = box.Y1 + box.Height / 2 }));
+            }
+        } while (iterator.Next(PageIteratorLevel.Word));
+        return words;
     }
 
     private async Task<string> RecognizeWindows(byte[] imageBytes)
