@@ -165,7 +165,7 @@ public class QBotTests
         Assert.Equal(clicks, string.Join(" ", _mouse.Calls.Select(c => c.Split(' ')[0])));
         Assert.Equal(captures, _screen.Captures);
         if (status == "Fail")
-            Assert.Equal("Step 1 (a) Find Image: Not found IMAGE mark.png", Record.Message);
+            Assert.Equal("Step 1 (a) Find Image: Not found IMAGE mark.png (similarity 0)", Record.Message);
     }
 
     [AvaloniaTheory]

@@ -57,9 +57,9 @@ public class QBot(IMouseService mouseService, IKeyboardService keyboardService, 
     {
         if (IsRunning) return;
         var cancel = new CancellationTokenSource();
+        var run = new Run(new QScriptExecuteResult(script) { Status = ScriptExecuteResultStatus.Processing }, cancel.Token);
         _cancel = cancel;
         SetRunning(true);
-        var run = new Run(new QScriptExecuteResult(script) { Status = ScriptExecuteResultStatus.Processing }, cancel.Token);
         Directory.CreateDirectory(run.Result.FolderPath);
         await Dispatcher.UIThread.InvokeAsync(() =>
         {
@@ -135,8 +135,9 @@ public class QBot(IMouseService mouseService, IKeyboardService keyboardService, 
             if (GlobalUserData.UserType != 10 && run.Result.TotalStepExecute >= FreePlanStepLimit)
                 throw new RunFailedException(languageService.GetString("Common_LimitExecStep"));
             run.Result.TotalStepExecute++;
-            var label = $"{languageService.GetString("ScriptProcess_Step")} {index + 1} ({step.Code}) {languageService.GetString($"Action_{step.StepAction}")}";
-            await Log(run, $"{label} | {languageService.GetString("Log_ExcuteStepCode")} {step.Code}");
+            var action = $"{index + 1} ({step.Code}) {languageService.GetString($"Action_{step.StepAction}")}";
+            var label = $"{languageService.GetString("ScriptProcess_Step")} {action}";
+            await Log(run, $"{languageService.GetString("ScriptProcess_StepProcessing2")} {action}");
             var watch = Stopwatch.StartNew();
             await Delay(step.DelayBeforeExecute, run);
             run.Jump = null;
@@ -330,10 +331,10 @@ public class QBot(IMouseService mouseService, IKeyboardService keyboardService, 
         var position = found == null ? null : new Position { x = found.x + left, y = found.y + top };
         step.ResultData = position == null ? null : JsonConvert.SerializeObject(position);
         var similarity = $"({languageService.GetString("ScriptProcess_StepFindingImageConfiden")} {score:0.###})";
-        await Log(run, position == null
-            ? $"{languageService.GetString("Log_NotFoundImage")} {similarity}"
-            : $"{languageService.GetString("Log_FoundImage")} {position.x},{position.y} {similarity}");
-        run.Reason = $"{languageService.GetString("Log_NotFoundImage")} {image.Path}";
+        run.Reason = position == null
+            ? $"{languageService.GetString("Log_NotFoundImage")} {image.Path} {similarity}"
+            : $"{languageService.GetString("Log_FoundImage")} {position.x},{position.y} {similarity}";
+        await Log(run, run.Reason);
         return (position != null) != (step.ExpectedResult == ExpectedResult.PositionNotFound);
     }
 
