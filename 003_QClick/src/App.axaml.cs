@@ -62,6 +62,12 @@ public partial class App : Application
             window.ScenariosPage.DataContext = scenarios;
             window.HistoryPage.DataContext = ScriptExecuteResultViewModel.Instance;
             ScriptExecuteResultViewModel.Instance.ApiService = apiService;
+            // The History page hides its commands while a run goes on, and shows the run's end.
+            qbot.IsRunningChanged += (_, _) => Dispatcher.UIThread.Post(async () =>
+            {
+                ScriptExecuteResultViewModel.Instance.IsRunning = qbot.IsRunning;
+                await ScriptExecuteResultViewModel.Instance.Refresh();
+            });
             window.SettingsPage.DataContext = new ThemingViewModel();
             window.Opened += async (_, _) =>
             {

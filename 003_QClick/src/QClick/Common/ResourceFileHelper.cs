@@ -8,7 +8,7 @@ namespace QClick.Common
 {
     /// <summary>
     /// JSON and log files in the app's folder (AppPaths). One lock serialises the writes, since
-    /// callers save from fire-and-forget tasks.
+    /// callers save from fire-and-forget tasks; the file work does not wait for the UI thread.
     /// </summary>
     public static class ResourceFileHelper
     {
@@ -22,10 +22,10 @@ namespace QClick.Common
             var path = Path.Combine(AppPaths.GetAppConfigDirectory(), fileName);
             if (!File.Exists(path))
                 return default;
-            await _lock.WaitAsync();
+            await _lock.WaitAsync().ConfigureAwait(false);
             try
             {
-                return JsonConvert.DeserializeObject<T>(await File.ReadAllTextAsync(path));
+                return JsonConvert.DeserializeObject<T>(await File.ReadAllTextAsync(path).ConfigureAwait(false));
             }
             catch (Exception)
             {
@@ -46,10 +46,10 @@ namespace QClick.Common
         {
             Directory.CreateDirectory(folder);
             var json = JsonConvert.SerializeObject(data, Formatting.Indented);
-            await _lock.WaitAsync();
+            await _lock.WaitAsync().ConfigureAwait(false);
             try
             {
-                await File.WriteAllTextAsync(Path.Combine(folder, fileName), json);
+                await File.WriteAllTextAsync(Path.Combine(folder, fileName), json).ConfigureAwait(false);
             }
             finally
             {
@@ -59,10 +59,10 @@ namespace QClick.Common
 
         public static async Task AppendLogsAsync(string message)
         {
-            await _lock.WaitAsync();
+            await _lock.WaitAsync().ConfigureAwait(false);
             try
             {
-                await File.AppendAllTextAsync(Path.Combine(AppPaths.GetAppConfigDirectory(), "logs.txt"), $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {message}{Environment.NewLine}");
+                await File.AppendAllTextAsync(Path.Combine(AppPaths.GetAppConfigDirectory(), "logs.txt"), $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {message}{Environment.NewLine}").ConfigureAwait(false);
             }
             finally
             {
