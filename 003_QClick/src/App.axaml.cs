@@ -54,7 +54,7 @@ public partial class App : Application
             var login = new LoginViewModel(apiService, fileService, languageService, new SukiDialogManager(), updateUrl);
             var window = new MainWindow();
             window.AccountPage.DataContext = login;
-            window.ScenariosPage.DataContext = new CollectionsViewModel(qbot);
+            window.ScenariosPage.DataContext = new CollectionsViewModel(qbot, languageService, new SukiDialogManager());
             window.HistoryPage.DataContext = ScriptExecuteResultViewModel.Instance;
             window.SettingsPage.DataContext = new ThemingViewModel();
             window.Opened += async (_, _) =>

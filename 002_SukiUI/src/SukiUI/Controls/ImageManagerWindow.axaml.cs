@@ -104,7 +104,8 @@ private void ImageManagerWindow_KeyDown(object sender, KeyEventArgs e)
     {
         _canvas = this.FindControl<Canvas>("DrawingCanvas");
         var imageElem = this.FindControl<Image>("ImageElement");
-        var screen = Screens.Primary;
+        // An X server may mark no screen primary (Xvfb does not): the first screen stands in.
+        var screen = Screens.Primary ?? Screens.All[0];
         Console.WriteLine($"[qclick] Screen bounds: X={screen.Bounds.X}, Y={screen.Bounds.Y}, Width={screen.Bounds.Width}, Height={screen.Bounds.Height}, Right={screen.Bounds.Right}, Bottom={screen.Bounds.Bottom}");
         Console.WriteLine($"[qclick] Screen WorkingArea: X={screen.WorkingArea.X}, Y={screen.WorkingArea.Y}, Width={screen.WorkingArea.Width}, Height={screen.WorkingArea.Height}");
 

@@ -72,12 +72,12 @@ namespace QClick.Globals
                     scripts.Move(currentIndex, newIndex);
             }
         }
-        static string GenerateUniqueStepCode()
+        public static string GenerateUniqueStepCode()
         {
             int randomNumber = new Random().Next(10000, 99999);
             return $"step{randomNumber}";
         }
-        static string GenerateUniqueScriptCode()
+        public static string GenerateUniqueScriptCode()
         {
             int randomNumber = new Random().Next(1000, 9999);
             return $"s{randomNumber}";
@@ -92,7 +92,10 @@ namespace QClick.Globals
                     await ProcessLoadForAScript(item);
                 }
 
-                scripts = getFromFile;
+                // Loaded into the collection the pages show.
+                ClearScripts();
+                foreach (var item in getFromFile)
+                    scripts.Add(item);
             }
         }
         public static async Task<QScript> ProcessLoadForAScript(QScript item)
@@ -109,11 +112,14 @@ namespace QClick.Globals
             }
             return item;
         }
-        public static async void UpdateUserData()
+        /// <summary>
+        /// listChanged: a scenario was removed, so the list is saved even when no scenario changed.
+        /// </summary>
+        public static async Task UpdateUserData(bool listChanged = false)
         {
             try
             {
-                var anyUpdate = false;
+                var anyUpdate = listChanged;
                 foreach (var item in scripts)
                 {
                     if (item.HasAlready)

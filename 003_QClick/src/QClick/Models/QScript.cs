@@ -7,8 +7,15 @@ using System.ComponentModel;
 
 namespace QClick.Models
 {
-    public class QScript
+    public class QScript : INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Tells the views that show it to read every member again after an edit.
+        /// </summary>
+        public void Refresh() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty));
+
         public string Id { get; set; }
         public string UserID { get; set; }
         public string ReferenceId { get; set; }
@@ -47,6 +54,12 @@ namespace QClick.Models
                 return "";
             }
         }
+        /// <summary>
+        /// Only premium users (UserType 10) sync to the cloud; for them a scenario changed after its
+        /// last sync is not synced yet.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsSynced => QClick.Globals.GlobalUserData.UserType != 10 || SyncAt >= UpdateAt;
         public bool HasAlready { get; set; }
         public bool IsRepeatSteps { get; set; }
         /// <summary>

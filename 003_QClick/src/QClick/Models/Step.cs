@@ -11,8 +11,15 @@ using static QClick.Enums.QEnum;
 
 namespace QClick.Models
 {
-    public class Step
+    public class Step : System.ComponentModel.INotifyPropertyChanged
     {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Tells the step list and the editor to read every member again after an edit.
+        /// </summary>
+        public void Refresh() => PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(string.Empty));
+
         [JsonIgnore]
         private Bitmap _cachedBitmap;
 

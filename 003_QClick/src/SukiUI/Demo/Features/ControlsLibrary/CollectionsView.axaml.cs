@@ -16,6 +16,9 @@ using System;
 using System.ComponentModel;
 using Avalonia.Media.Imaging;
 using QClick.Models;
+using Avalonia.Controls.Templates;
+using Avalonia.Interactivity;
+using Avalonia.Threading;
 
 namespace SukiUI.Demo.Features.ControlsLibrary;
 
@@ -24,6 +27,44 @@ public partial class CollectionsView : UserControl
     public CollectionsView()
     {
         InitializeComponent();
+        ScenarioList.ItemTemplate = new FuncDataTemplate<QScript>((_, _) => CreateScenarioCard());
+        StepList.ItemTemplate = new FuncDataTemplate<Step>((_, _) => BuildStepItem());
+        // One entry per StepActions member in its order (the editor binds SelectedIndex to it).
+        foreach (var action in Enum.GetValues<QClick.Enums.StepActions>())
+            ActionBox.Items.Add(new ComboBoxItem { [!ContentProperty] = new DynamicResourceExtension($"Action_{action}") });
+        TitleBox.PropertyChanged += (_, e) =>
+        {
+            if (e.Property == IsVisibleProperty && TitleBox.IsVisible)
+            {
+                TitleBox.Focus();
+                TitleBox.SelectAll();
+            }
+        };
+        foreach (var editor in new Control[] { ScenarioEditor, StepEditor })
+        {
+            editor.AddHandler(TextBox.TextChangedEvent, OnEdited);
+            editor.AddHandler(SelectingItemsControl.SelectionChangedEvent, OnEdited);
+            editor.AddHandler(ToggleButton.IsCheckedChangedEvent, OnEdited);
+            editor.AddHandler(NumericUpDown.ValueChangedEvent, OnEdited);
+        }
+    }
+
+    private bool _editSeen;
+
+    /// <summary>
+    /// The scenario and the step tell no changes of their own: after an edit in their fields (once
+    /// the bindings have written it into them) the view model shows and saves it.
+    /// </summary>
+    private void OnEdited(object? sender, RoutedEventArgs e)
+    {
+        if (_editSeen || DataContext is not CollectionsViewModel viewModel)
+            return;
+        _editSeen = true;
+        Dispatcher.UIThread.Post(async () =>
+        {
+            _editSeen = false;
+            await viewModel.StepChanged();
+        }, DispatcherPriority.Background);
     }
 
     /// <summary>
@@ -159,7 +200,7 @@ public partial class CollectionsView : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis,
             VerticalAlignment = VerticalAlignment.Center
         };
-        nameText[!TextBlock.TextProperty] = new Binding("Name");
+        nameText[!TextBlock.TextProperty] = new Binding("Title");
         details.Children.Add(nameText);
 
         var stepsText = new TextBlock
@@ -169,12 +210,11 @@ public partial class CollectionsView : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         stepsText[!TextBlock.TextProperty] = new Binding("Steps.Count") { StringFormat = "({0} step)" };
-        // ConverterParameter is the string "0" while Count is an int; this relies on Avalonia's
-        // converter coercing the parameter before comparing, so zero-step scenarios hide the line.
+        // ConverterParameter is the int 0, as Count is, so zero-step scenarios hide the line.
         stepsText[!Visual.IsVisibleProperty] = new Binding("Steps.Count")
         {
             Converter = ObjectConverters.NotEqual,
-            ConverterParameter = "0"
+            ConverterParameter = 0
         };
         details.Children.Add(stepsText);
 
@@ -267,7 +307,7 @@ public partial class CollectionsView : UserControl
             HorizontalAlignment = HorizontalAlignment.Center,
             VerticalAlignment = VerticalAlignment.Center
         };
-        indexText.Bind(TextBlock.TextProperty, new Binding("Index"));
+        indexText.Bind(TextBlock.TextProperty, new Binding("StepIndex"));
         indexText.Bind(TextBlock.ForegroundProperty, indexText.GetResourceObservable("SukiPrimaryColor", ToBrush));
         indexBadge.Child = indexText;
         grid.Children.Add(indexBadge);
@@ -287,7 +327,7 @@ public partial class CollectionsView : UserControl
             TextWrapping = TextWrapping.NoWrap,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        nameText.Bind(TextBlock.TextProperty, new Binding("Name"));
+        nameText.Bind(TextBlock.TextProperty, new Binding("StepActionName"));
         textPanel.Children.Add(nameText);
 
         var descriptionText = new TextBlock
@@ -313,9 +353,9 @@ public partial class CollectionsView : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis,
             Margin = new Thickness(0, 2, 0, 0)
         };
-        errorText.Bind(TextBlock.TextProperty, new Binding("ErrorMessage"));
-        // The error line is likewise shown only for a non-empty ErrorMessage.
-        errorText.Bind(Visual.IsVisibleProperty, new Binding("ErrorMessage") { Converter = StringConverters.IsNotNullOrEmpty });
+        errorText.Bind(TextBlock.TextProperty, new Binding("StepIsEnableText"));
+        // The error line is likewise shown only for a non-empty StepIsEnableText.
+        errorText.Bind(Visual.IsVisibleProperty, new Binding("StepIsEnableText") { Converter = StringConverters.IsNotNullOrEmpty });
         textPanel.Children.Add(errorText);
 
         grid.Children.Add(textPanel);
@@ -340,12 +380,12 @@ public partial class CollectionsView : UserControl
             BorderThickness = new Thickness(1)
         };
         imageBorder.Bind(Border.BorderBrushProperty, imageBorder.GetResourceObservable("SukiControlBorderBrush", ToBrush));
-        // The image frame is hidden when StepImage is null, so the capture preview is not pushed
+        // The image frame is hidden when ConfigDataIMG is null, so the capture preview is not pushed
         // aside by an empty box.
-        imageBorder.Bind(Visual.IsVisibleProperty, new Binding("StepImage") { Converter = ObjectConverters.IsNotNull });
+        imageBorder.Bind(Visual.IsVisibleProperty, new Binding("ConfigDataIMG") { Converter = ObjectConverters.IsNotNull });
 
         var stepImage = new Image { Stretch = Stretch.UniformToFill };
-        stepImage.Bind(Image.SourceProperty, new Binding("StepImage"));
+        stepImage.Bind(Image.SourceProperty, new Binding("ConfigDataIMG"));
         imageBorder.Child = stepImage;
         previewPanel.Children.Add(imageBorder);
 
@@ -376,8 +416,9 @@ public partial class CollectionsView : UserControl
 
         var clip = new EllipseGeometry { RadiusX = 20, RadiusY = 20 };
         // The clip is centred on ConfigDataPoint in the image's own coordinates, so a 20-unit
-        // circle is cut around that point of the capture, matching the 40x40 border.
-        clip.Bind(EllipseGeometry.CenterProperty, new Binding("ConfigDataPoint"), captureImage);
+        // circle is cut around that point of the capture, matching the 40x40 border. The geometry
+        // and the transform below have no DataContext of their own: they read the image's (the step).
+        clip.Bind(EllipseGeometry.CenterProperty, new Binding("DataContext.ConfigDataPoint") { Source = captureImage });
         captureImage.Clip = clip;
 
         // This resource is looked up once, while the item is built. If it is missing, the cast
@@ -387,8 +428,8 @@ public partial class CollectionsView : UserControl
         // Each offset goes through InvertValueConverter with parameter "20", so the clipped circle
         // is shifted back into the 40x40 canvas. For example, a point at X=100 needs an offset of
         // 20-100 = -80, which puts the circle's left edge at 0.
-        translate.Bind(TranslateTransform.XProperty, new Binding("ConfigDataPoint.X") { Converter = invertConverter, ConverterParameter = "20" }, captureImage);
-        translate.Bind(TranslateTransform.YProperty, new Binding("ConfigDataPoint.Y") { Converter = invertConverter, ConverterParameter = "20" }, captureImage);
+        translate.Bind(TranslateTransform.XProperty, new Binding("DataContext.ConfigDataPoint.X") { Source = captureImage, Converter = invertConverter, ConverterParameter = "20" });
+        translate.Bind(TranslateTransform.YProperty, new Binding("DataContext.ConfigDataPoint.Y") { Source = captureImage, Converter = invertConverter, ConverterParameter = "20" });
         captureImage.RenderTransform = translate;
 
         captureCanvas.Children.Add(captureImage);
@@ -407,12 +448,13 @@ public partial class CollectionsView : UserControl
             Icon = new PathIcon { Width = 15, Height = 15, Data = icon }
         };
         // A menu item's DataContext is the step, so the command is read from the enclosing
-        // ListBox's DataContext instead. The step's Id is passed as the parameter.
+        // ListBox's DataContext instead (through the logical tree: the open menu's visual tree ends
+        // at its popup). The step's Code is passed as the parameter.
         item.Bind(MenuItem.CommandProperty, new Binding($"DataContext.{commandName}")
         {
-            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ListBox) }
+            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ListBox), Tree = TreeType.Logical }
         });
-        item.Bind(MenuItem.CommandParameterProperty, new Binding("Id"));
+        item.Bind(MenuItem.CommandParameterProperty, new Binding("Code"));
         // The header follows the localized resource, so it updates when the resource changes.
         item.Bind(MenuItem.HeaderProperty, item.GetResourceObservable(headerKey));
         return item;
