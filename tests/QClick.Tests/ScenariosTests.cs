@@ -98,9 +98,9 @@ public class ScenariosTests
         Assert.Equal("New Scenario", script.Title);
         Assert.True(script.IsSynced);
         page.StartEditTitleCommand.Execute(null);
-        view.FindControl<TextBox>("TitleBox")!.Text = "Login flow";
+        view.FindControl<TextBox>("TitleBox")!.Text = "Login/flow";
         await page.EndEditTitleCommand.ExecuteAsync(null);
-        Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(script.SavePath)!, "Login flow.qs")));
+        Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(script.SavePath)!, "Login_flow.qs")));
         Assert.True(File.Exists(script.SavePath));
         view.FindControl<TextBox>("DescriptionBox")!.Text = "signs in";
 
@@ -172,7 +172,7 @@ public class ScenariosTests
         GlobalUserData.ClearScripts();
         await GlobalUserData.LoadUserData();
         var loaded = Assert.Single(page.Scripts);
-        Assert.Equal(("Login flow", "signs in"), (loaded.Title, loaded.Description));
+        Assert.Equal(("Login/flow", "signs in"), (loaded.Title, loaded.Description));
         Assert.Equal(order, loaded.Steps.Select(s => s.Code));
         var loadedFind = loaded.Steps[^1];
         Assert.Equal((StepActions.FindImage, 85, 37, 21), (loadedFind.StepAction, loadedFind.ConfidentCompareImage, loadedFind.PaddingLeft, loadedFind.PaddingTop));
