@@ -48,7 +48,8 @@ public partial class App : Application
             var languageService = new LanguageService();
             var qbot = new QBot(MouseServiceFactory.CreateMouseService(), KeyboardServiceFactory.CreateKeyboardService(),
                 ScreenCaptureServiceFactory.CreateScreenCaptureService(), new ImageProcessService(), languageService, apiService);
-            var backgroundService = new BackgroundService(new ScriptService(apiService, fileService, qbot));
+            var scriptService = new ScriptService(apiService, fileService, qbot, languageService, new SukiToastManager());
+            var backgroundService = new BackgroundService(scriptService);
             var hotkeyService = new HotkeyService();
 
             GlobalUserData.AppVersion = Assembly.GetExecutingAssembly().GetName().Version?.ToString(3);

@@ -5,7 +5,7 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 
 /// <summary>
-/// Streams a URL to a file without buffering the whole body in memory.
+/// Streams a URL to a file, or a file to a URL, without buffering the whole body in memory.
 /// </summary>
 public class FileService
 {
@@ -39,6 +39,32 @@ public class FileService
         catch (Exception ex)
         {
             Console.WriteLine($"Lỗi tải file: {ex.Message}");
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// PUTs the file's bytes to the URL; the token, when given, goes with this request only.
+    /// </summary>
+    public async Task<bool> UploadFileAsync(string fileUrl, string sourcePath, string? token = null)
+    {
+        try
+        {
+            using (var streamToReadFrom = File.OpenRead(sourcePath))
+            using (var request = new HttpRequestMessage(HttpMethod.Put, fileUrl) { Content = new StreamContent(streamToReadFrom) })
+            {
+                if (!string.IsNullOrEmpty(token))
+                    request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                using (var response = await _httpClient.SendAsync(request))
+                {
+                    response.EnsureSuccessStatusCode();
+                    return true;
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"Upload failed: {ex.Message}");
             return false;
         }
     }

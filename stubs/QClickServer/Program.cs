@@ -1,12 +1,15 @@
-// Stand-in for QClick's cloud service (sign-in, update feed, e-mail to oneself, scripts' run times), in memory, for runs and tests on
-// this machine. Usage:
+// Stand-in for QClick's cloud service (sign-in, update feed, e-mail to oneself, scripts' run times,
+// script and run record sync with their files, the cloud task queue that bots take), in memory, for
+// runs and tests on this machine. Usage:
 //   dotnet run --project stubs/QClickServer -- --urls http://127.0.0.1:5099 \
 //       --account EMAIL:PASSWORD [--account ...] [--latest-version 1.0.1]
 // It knows only the accounts given; everyone signs in on the free plan (user_type 0) until the
 // test-only call POST test/user-type changes it.
 using System.IO.Compression;
 using System.Text.Json;
+using QClick.Enums;
 using QClickServer;
+using QClickServer.Models;
 
 var accounts = new List<Account>();
 string? latestVersion = null;
@@ -99,10 +102,167 @@ app.MapPost("api/home/update-script-execute-time", async (HttpRequest request, S
 {
     var account = SignedIn(request, store);
     if (account == null) return Results.Unauthorized();
-    var body = await ReadJson<ScriptExecuteTimeRequest>(request);
+    var body = await ReadJson<ScriptReferenceRequest>(request);
     if (string.IsNullOrEmpty(body?.reference_id)) return Results.BadRequest(new { message = "A JSON body {reference_id} is expected." });
     store.SetScriptExecuteTime(account, body.reference_id, DateTime.UtcNow.Ticks);
     return Results.Ok(true);
+});
+
+// The user's scripts on the cloud: their reference ids.
+app.MapGet("api/home/qscripts", (HttpRequest request, Store store) =>
+    SignedIn(request, store) is { } account ? Results.Ok(store.ScriptIds(account.UserId)) : Results.Unauthorized());
+
+// One script's cloud copy: {reference_id, total_step, update_at, client_update_at, script_resource_path}.
+app.MapGet("api/home/qscript", (HttpRequest request, string? reference_id, Store store) =>
+{
+    var account = SignedIn(request, store);
+    if (account == null) return Results.Unauthorized();
+    var script = store.FindScript(account.UserId, reference_id);
+    return script == null
+        ? Results.NotFound()
+        : Results.Ok(new
+        {
+            script.reference_id,
+            script.total_step,
+            script.update_at,
+            script.client_update_at,
+            script_resource_path = FileUrl(request, account.UserId, "scripts", script.reference_id!),
+        });
+});
+
+// A script's fields (UpSertQScriptCommand) -> {is_success, path_to_update}: the .qclick goes there.
+app.MapPost("api/home/qscript", async (HttpRequest request, Store store) =>
+{
+    var account = SignedIn(request, store);
+    if (account == null) return Results.Unauthorized();
+    var script = await ReadJson<CloudScript>(request);
+    if (string.IsNullOrEmpty(script?.reference_id)) return Results.BadRequest(new { message = "A script with its reference_id is expected." });
+    script.user_id = account.UserId;
+    store.UpsertScript(script);
+    return Results.Ok(new { is_success = true, path_to_update = FileUrl(request, account.UserId, "scripts", script.reference_id) });
+});
+
+app.MapDelete("api/home/qscript", async (HttpRequest request, Store store) =>
+{
+    var account = SignedIn(request, store);
+    if (account == null) return Results.Unauthorized();
+    var body = await ReadJson<ScriptReferenceRequest>(request);
+    return Results.Ok(store.Delete(account.UserId, "scripts", body?.reference_id));
+});
+
+// The user's run records on the cloud (HistoryDataDto).
+app.MapGet("api/home/histories", (HttpRequest request, Store store) =>
+    SignedIn(request, store) is { } account ? Results.Ok(store.Histories(account.UserId)) : Results.Unauthorized());
+
+// One run record: {ID, script_resource_path}, the path of its zipped folder.
+app.MapGet("api/home/history", (HttpRequest request, string? history_reference_id, Store store) =>
+{
+    var account = SignedIn(request, store);
+    if (account == null) return Results.Unauthorized();
+    var history = store.FindHistory(account.UserId, history_reference_id);
+    return history == null
+        ? Results.NotFound()
+        : Results.Ok(new { ID = history.reference_id, script_resource_path = FileUrl(request, account.UserId, "histories", history.reference_id!) });
+});
+
+// A run record (HistoryDataDto) -> {is_success, path_to_update}: its zipped folder goes there.
+app.MapPost("api/home/upsert-history", async (HttpRequest request, Store store) =>
+{
+    var account = SignedIn(request, store);
+    if (account == null) return Results.Unauthorized();
+    var history = await ReadJson<HistoryDataDto>(request);
+    if (string.IsNullOrEmpty(history?.reference_id)) return Results.BadRequest(new { message = "A record with its reference_id is expected." });
+    history.user_id = account.UserId;
+    store.UpsertHistory(history);
+    return Results.Ok(new { is_success = true, path_to_update = FileUrl(request, account.UserId, "histories", history.reference_id) });
+});
+
+app.MapDelete("api/home/history", async (HttpRequest request, Store store) =>
+{
+    var account = SignedIn(request, store);
+    if (account == null) return Results.Unauthorized();
+    var body = await ReadJson<HistoryReferenceRequest>(request);
+    return Results.Ok(store.Delete(account.UserId, "histories", body?.history_reference_id));
+});
+
+// The files behind path_to_update, script_resource_path, path_fetch_script and
+// path_push_history_script_result: their owner and the bots may read and write them.
+app.MapMethods("files/{userId}/{kind}/{referenceId}", ["GET", "PUT"], async (HttpRequest request, string userId, string kind, string referenceId, Store store) =>
+{
+    var account = SignedIn(request, store);
+    if (account == null) return Results.Unauthorized();
+    if (account.UserId != userId && account.UserType != 1) return Results.StatusCode(403);
+    var key = Store.FileKey(userId, kind, referenceId);
+    if (HttpMethods.IsGet(request.Method))
+        return store.GetFile(key) is { } data ? Results.File(data, "application/octet-stream") : Results.NotFound();
+    using var body = new MemoryStream();
+    await request.Body.CopyToAsync(body);
+    store.PutFile(key, body.ToArray());
+    return Results.Ok(true);
+});
+
+// Run a script on the cloud (CreateUserTaskCommand) -> {history_reference_id, Message, status}:
+// status In Queue (3) once queued, Fail (1) when the script has no cloud copy.
+app.MapPost("api/home/user-request-run-task-oncloud", async (HttpRequest request, Store store) =>
+{
+    var account = SignedIn(request, store);
+    if (account == null) return Results.Unauthorized();
+    var body = await ReadJson<TaskRequest>(request);
+    if (body == null) return Results.BadRequest(new { message = "A CreateUserTaskCommand body is expected." });
+    var task = store.CreateTask(account.UserId, body);
+    return Results.Ok(task == null
+        ? new { body.history_reference_id, Message = $"No cloud copy of script {body.script_reference_id}, or record {body.history_reference_id} exists.", status = ScriptExecuteResultStatus.Fail }
+        : new { body.history_reference_id, Message = $"Queued as task {task.TaskReferenceId}", status = ScriptExecuteResultStatus.InQueue });
+});
+
+// {history_reference_id} -> {status, history}: the task's QTaskStatus and its run record.
+app.MapPost("api/home/user-fetch-task-status", async (HttpRequest request, Store store) =>
+{
+    var account = SignedIn(request, store);
+    if (account == null) return Results.Unauthorized();
+    var body = await ReadJson<HistoryReferenceRequest>(request);
+    var task = store.FindTask(account.UserId, body?.history_reference_id);
+    return task == null ? Results.NotFound() : Results.Ok(new { status = task.Status, history = store.FindHistory(account.UserId, body!.history_reference_id) });
+});
+
+// {history_reference_id} -> true when the queued task was cancelled.
+app.MapPost("api/home/cancel-task-oncloud", async (HttpRequest request, Store store) =>
+{
+    var account = SignedIn(request, store);
+    if (account == null) return Results.Unauthorized();
+    var body = await ReadJson<HistoryReferenceRequest>(request);
+    return Results.Ok(store.CancelTask(account.UserId, body?.history_reference_id));
+});
+
+// Bots only: the task due first (BotFetchTaskDto), or null when none is due.
+app.MapPost("api/home/bot-fetch-task", (HttpRequest request, Store store) =>
+{
+    var bot = SignedIn(request, store);
+    if (bot == null) return Results.Unauthorized();
+    if (bot.UserType != 1) return Results.StatusCode(403);
+    var task = store.TakeDueTask(bot);
+    if (task == null) return Results.Content("null", "application/json");
+    return Results.Ok(new
+    {
+        task_reference_id = task.TaskReferenceId,
+        task.Request.history_reference_id,
+        task.Request.script_reference_id,
+        user_id = task.UserId,
+        path_fetch_script = FileUrl(request, task.UserId, "scripts", task.Request.script_reference_id!),
+        path_push_history_script_result = FileUrl(request, task.UserId, "histories", task.Request.history_reference_id!),
+        max_execute_time = Store.MaxExecuteTime,
+        task.Request.task_type,
+    });
+});
+
+// Bots only: the outcome of a task (UpdateUserTaskCommand) -> true when it was the bot's task.
+app.MapPost("api/home/bot-update-task-status", async (HttpRequest request, Store store) =>
+{
+    var bot = SignedIn(request, store);
+    if (bot == null) return Results.Unauthorized();
+    if (bot.UserType != 1) return Results.StatusCode(403);
+    var body = await ReadJson<TaskReport>(request);
+    return Results.Ok(body != null && store.CompleteTask(bot, body));
 });
 
 app.Run();
@@ -121,6 +281,10 @@ static async Task<T?> ReadJson<T>(HttpRequest request) where T : class
     }
 }
 
+// Where a file of the user's is read and written on this server.
+static string FileUrl(HttpRequest request, string userId, string kind, string referenceId) =>
+    $"{request.Scheme}://{request.Host}{request.PathBase}/files/{Uri.EscapeDataString(userId)}/{kind}/{Uri.EscapeDataString(referenceId)}";
+
 // The account of the request's Bearer token, or null.
 static Account? SignedIn(HttpRequest request, Store store)
 {
@@ -134,4 +298,6 @@ record UserTypeRequest(string? email, int user_type);
 
 record EmailRequest(string? title, string? body, string? user_id, long token);
 
-record ScriptExecuteTimeRequest(string? reference_id);
+record ScriptReferenceRequest(string? reference_id);
+
+record HistoryReferenceRequest(string? history_reference_id);

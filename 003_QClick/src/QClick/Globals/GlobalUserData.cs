@@ -19,7 +19,7 @@ namespace QClick.Globals
         public static Dictionary<string, string> old_scripts { get; set; } = new Dictionary<string, string>();
 
         public static ObservableCollection<QScriptExecuteResult> scripts_result { get; set; } = new ObservableCollection<QScriptExecuteResult>();
-        static string scriptsFileName = "scripts.json";
+        public static string scriptsFileName = "scripts.json";
         static string scriptsResultFileName = "results.json";
         public static string scriptResultFileName = "result.json";
         public static string scriptFileName = "script.json";
@@ -90,10 +90,21 @@ namespace QClick.Globals
                 foreach (var item in getFromFile)
                 {
                     await ProcessLoadForAScript(item);
+                    if (item.HasAlready)
+                        RememberSaved(item);
                 }
 
                 scripts = getFromFile;
             }
+        }
+        /// <summary>
+        /// The script as it stands saved, for UpdateUserData to tell a change (its JSON with SyncAt 0).
+        /// </summary>
+        public static void RememberSaved(QScript item)
+        {
+            var copy = QSukiHelper.DeepClone(item);
+            copy.SyncAt = 0;
+            old_scripts[item.ReferenceId] = JsonConvert.SerializeObject(copy);
         }
         public static async Task<QScript> ProcessLoadForAScript(QScript item)
         {

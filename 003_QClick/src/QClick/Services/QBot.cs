@@ -51,13 +51,16 @@ public class QBot(IMouseService mouseService, IKeyboardService keyboardService, 
 
     /// <summary>
     /// Runs the script's steps on a worker thread and keeps the run's record in
-    /// GlobalUserData.scripts_result (newest first). Does nothing while another run goes on.
+    /// GlobalUserData.scripts_result (newest first), under recordId when given (a cloud task's
+    /// record). Does nothing while another run goes on; else hands back the record.
     /// </summary>
-    public async Task ExecuteScript(QScript script)
+    public async Task<QScriptExecuteResult?> ExecuteScript(QScript script, string? recordId = null)
     {
-        if (IsRunning) return;
+        if (IsRunning) return null;
         var cancel = new CancellationTokenSource();
-        var run = new Run(new QScriptExecuteResult(script) { Status = ScriptExecuteResultStatus.Processing }, cancel.Token);
+        var result = new QScriptExecuteResult(script) { Status = ScriptExecuteResultStatus.Processing };
+        result.ID = recordId ?? result.ID;
+        var run = new Run(result, cancel.Token);
         _cancel = cancel;
         SetRunning(true);
         Directory.CreateDirectory(run.Result.FolderPath);
@@ -103,6 +106,7 @@ public class QBot(IMouseService mouseService, IKeyboardService keyboardService, 
         SetRunning(false);
         if (!string.IsNullOrEmpty(GlobalUserData.BearerToken))
             await apiService.UpdateScriptExecuteTimeAsync(script.ReferenceId);
+        return run.Result;
     }
 
     /// <summary>
