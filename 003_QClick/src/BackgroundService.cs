@@ -93,6 +93,11 @@ public class BackgroundService
                                     }
                             }
                         }
+
+                        // Signed out, or a type with no work here: wait as the polls above do
+                        // rather than spin.
+                        if (string.IsNullOrWhiteSpace(GlobalUserData.userID) || GlobalUserData.UserType is not (0 or 1 or 10))
+                            await Task.Delay(TimeSpan.FromSeconds(5), _cancellationTokenSource.Token);
                     }
                     catch (OperationCanceledException)
                     {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Avalonia.Threading;
 using Newtonsoft.Json;
@@ -233,10 +234,12 @@ public class ScriptService(QClickApiService apiService, FileService fileService,
         var path = Path.Combine(AppPaths.GetAppConfigDirectory("resources"), processing.Data.script_reference_id, GlobalUserData.scriptFileName);
         var script = await GlobalUserData.ProcessLoadForAScript(JsonConvert.DeserializeObject<QScript>(await File.ReadAllTextAsync(path)));
         script.max_execute_time = processing.Data.max_execute_time;
-        var run = qbot.ExecuteScript(script, processing.Data.history_reference_id);
-        if (script.max_execute_time > 0 && await Task.WhenAny(run, Task.Delay(TimeSpan.FromTicks(script.max_execute_time))) != run)
-            qbot.Stop();
-        processing.History = await run ?? throw new InvalidOperationException(languageService.GetString("WarningScriptProcessing"));
+        using var timeout = new CancellationTokenSource();
+        if (script.max_execute_time > 0)
+            timeout.CancelAfter(TimeSpan.FromTicks(script.max_execute_time));
+        using (timeout.Token.Register(qbot.Stop))
+            processing.History = await qbot.ExecuteScript(script, processing.Data.history_reference_id)
+                ?? throw new InvalidOperationException(languageService.GetString("WarningScriptProcessing"));
         processing.History.IsRunOnCloud = true;
         processing.Status = ProcessingTaskStatus.ReadyUpdateLoadHistory;
     }
