@@ -59,7 +59,7 @@ public partial class App : Application
             var login = new LoginViewModel(apiService, fileService, languageService, new SukiDialogManager(), updateUrl);
             var window = new MainWindow();
             window.AccountPage.DataContext = login;
-            var scenarios = new CollectionsViewModel(qbot, languageService, new SukiDialogManager());
+            var scenarios = new CollectionsViewModel(qbot, languageService, new SukiDialogManager(), scriptService);
             window.ScenariosPage.DataContext = scenarios;
             window.HistoryPage.DataContext = ScriptExecuteResultViewModel.Instance;
             ScriptExecuteResultViewModel.Instance.ApiService = apiService;

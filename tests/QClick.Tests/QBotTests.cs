@@ -117,7 +117,7 @@ public class QBotTests
                 s.PaddingLeft = 5;
                 s.PaddingTop = 7;
             }));
-        var scenarios = new CollectionsViewModel(Bot(), new LanguageService(), new SukiUI.Dialogs.SukiDialogManager()) { SelectedScripts = script };
+        var scenarios = new CollectionsViewModel(Bot(), new LanguageService(), new SukiUI.Dialogs.SukiDialogManager(), null) { SelectedScripts = script };
 
         await scenarios.ExecuteCommand.ExecuteAsync(null);
         await SavesDone();

@@ -1,3 +1,5 @@
+using QClick.Services.ScriptServices;
+using SukiUI.Toasts;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
@@ -35,7 +37,8 @@ public class ScenariosTests
 
     private static (CollectionsViewModel Page, CollectionsView View, Window Window) OpenPage()
     {
-        var page = new CollectionsViewModel(null, new LanguageService(), new SukiDialogManager());
+        var page = new CollectionsViewModel(null, new LanguageService(), new SukiDialogManager(),
+            new ScriptService(new QClickApiService("http://127.0.0.1:9/"), new FileService(), null, new LanguageService(), new SukiToastManager()));
         var view = new CollectionsView { DataContext = page };
         var window = TestApp.Show(view);
         Dispatcher.UIThread.RunJobs();

@@ -90,14 +90,16 @@ namespace QClick.Globals
                 foreach (var item in getFromFile)
                 {
                     await ProcessLoadForAScript(item);
-                    if (item.HasAlready)
-                        RememberSaved(item);
                 }
 
                 // Loaded into the collection the pages show.
                 ClearScripts();
                 foreach (var item in getFromFile)
+                {
                     scripts.Add(item);
+                    if (item.HasAlready)
+                        RememberSaved(item);
+                }
             }
         }
         /// <summary>

@@ -27,6 +27,15 @@ namespace QClick.Services.ScriptServices;
 public class ScriptService(QClickApiService apiService, FileService fileService, QBot qbot, ILanguageService languageService, ISukiToastManager toastManager)
 {
     /// <summary>
+    /// A deleted script's cloud copy goes too, so that SyncFromCloud does not bring it back.
+    /// </summary>
+    public async Task RemoveFromCloud(QScript script)
+    {
+        if (script.SyncAt > 0)
+            await apiService.DeleteQScriptAsync(new { reference_id = script.ReferenceId });
+    }
+
+    /// <summary>
     /// Runs the script on a cloud bot (Windows, Chrome) now, or at schedulerAt (local time): step 1
     /// must open a browser; the script's cloud copy is brought up to date, the task is created and
     /// its record heads the History (In Queue, or Fail when the service refused). Toasts tell each
@@ -314,6 +323,7 @@ public class ScriptService(QClickApiService apiService, FileService fileService,
             File.Delete(qclick + ".zip");
         }
         script.SyncAt = DateTime.UtcNow.Ticks;
+        Dispatcher.UIThread.Post(script.Refresh);
         return true;
     }
 
