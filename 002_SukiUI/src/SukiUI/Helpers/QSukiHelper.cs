@@ -8,12 +8,7 @@ public static class QSukiHelper
     /// <summary>
     /// ApplicationData/QClick/path, the folder the image windows read; created when missing.
     /// </summary>
-    public static string GetAppConfigDirectory(string path)
-    {
-        var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "QClick", path);
-        Directory.CreateDirectory(folder);
-        return folder;
-    }
+    public static string GetAppConfigDirectory(string path) => SukiUI.Controls.ImageDragManagerWindow.GetAppConfigDirectory(path);
 
     /// <summary>
     /// Crops the PNG bytes to rect, which lies inside the image, and saves the crop as
