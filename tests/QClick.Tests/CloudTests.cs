@@ -103,6 +103,7 @@ public class CloudTests
 
         Assert.True(await _service.RunOnCloud(script, null));
 
+        Assert.True((await ResourceFileHelper.ReadJsonFromFile<List<QScript>>(GlobalUserData.userID + "_" + GlobalUserData.scriptsFileName))!.Single().SyncAt > 0);
         var record = Assert.Single(GlobalUserData.scripts_result);
         Assert.True(record.IsRunOnCloud && !record.IsScheduler);
         Assert.Equal(ScriptExecuteResultStatus.InQueue, record.Status);

@@ -190,8 +190,8 @@ public class QBotTests
     [InlineData("s9999", "Fail", "Step 1 (exec) Execute Script: Script not found s9999")]
     public async Task ExecScript_runs_the_other_script_within_the_run(string extendScriptId, string status, string message)
     {
-        Script("s2000", Step("keys", StepActions.PressAKey, s => s.ConfigData = "Ctrl+C"), Step("again", StepActions.GoToStepCode, s => s.ConfigData = "end"),
-            Step("skipped", StepActions.RightClickToPosition), Step("end", StepActions.None));
+        var goTo = Step("again", StepActions.GoToStepCode, s => s.ConfigData = "end");
+        Script("s2000", Step("keys", StepActions.PressAKey, s => s.ConfigData = "Ctrl+C"), goTo, Step("skipped", StepActions.RightClickToPosition), Step("end", StepActions.None));
         var script = Script("s1000", Step("exec", StepActions.ExecScript, s => s.ExtendScriptID = extendScriptId), Step("click", StepActions.LeftClickToPosition));
 
         await Run(Bot(), script);
@@ -201,6 +201,12 @@ public class QBotTests
         Assert.Equal(status == "Success" ? ["left 0,0"] : [], _mouse.Calls);
         if (message != "")
             Assert.Equal(message, Record.Message);
+        else
+        {
+            goTo.ConfigData = "nope";
+            await Run(Bot(), script);
+            Assert.Equal("Step 2 (again) Go to Step (Code): Go to step nope", Record.Message);
+        }
     }
 
     [AvaloniaFact]

@@ -259,7 +259,8 @@ public class QBot(IMouseService mouseService, IKeyboardService keyboardService, 
                     return true;
                 }
             case StepActions.GoToStepCode:
-                await Log(run, $"{languageService.GetString("Log_GoToStep")} {step.ConfigData}");
+                run.Reason = $"{languageService.GetString("Log_GoToStep")} {step.ConfigData}";
+                await Log(run, run.Reason);
                 run.Jump = IndexOfStep(steps, step.ConfigData);
                 return run.Jump != null;
             case StepActions.GoToFirstStep:

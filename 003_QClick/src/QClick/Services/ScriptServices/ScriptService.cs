@@ -54,6 +54,7 @@ public class ScriptService(QClickApiService apiService, FileService fileService,
             Toast("ScriptProcess_SyncError");
             return false;
         }
+        await Dispatcher.UIThread.InvokeAsync(SaveScripts);
         var record = new QScriptExecuteResult(script)
         {
             IsRunOnCloud = true,
