@@ -69,7 +69,7 @@ static unsafe class Program
                 continue;
             var text = Marshal.PtrToStringUTF8((IntPtr) path);
             Console.WriteLine($"{what} [{i}]: {text}");
-            nfd.PathSetFreePath(text);
+            nfd.PathSetFreePath(path);
         }
         using (var enumerator = new PathSetEnumerator())
         {
@@ -79,7 +79,7 @@ static unsafe class Program
                 {
                     var text = Marshal.PtrToStringUTF8((IntPtr) path);
                     Console.WriteLine($"{what} (enumerator): {text}");
-                    nfd.PathSetFreePath(text);
+                    nfd.PathSetFreePath(path);
                 }
                 nfd.PathSetFreeEnum(enumerator);
             }

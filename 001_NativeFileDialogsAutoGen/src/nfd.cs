@@ -282,14 +282,14 @@ namespace NativeFileDialogs.AutoGen
             [SuppressUnmanagedCodeSecurity]
             [DllImport("nfd", CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl,
                 EntryPoint="NFD_PathSet_FreePathU8")]
-            internal static extern void PathSetFreePath([MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(CppSharp.Runtime.UTF8Marshaller))] string filePath);
+            internal static extern void PathSetFreePath(sbyte* filePath);
         }
 
         /// <summary>
-        /// Takes a managed string, so the marshaller passes the native library a freshly converted
-        /// UTF-8 copy rather than the pointer that PathSetGetPath returned.
+        /// Releases a path that PathSetGetPath or PathSetEnumeratorNext wrote to outPath. Pass that
+        /// pointer itself, and free each one once.
         /// </summary>
-        public static void PathSetFreePath(string filePath)
+        public static void PathSetFreePath(sbyte* filePath)
         {
             __Internal.PathSetFreePath(filePath);
         }

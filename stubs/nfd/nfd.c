@@ -319,7 +319,7 @@ nfdresult_t NFD_PathSet_GetPathU8(const pathset_t *pathSet, unsigned index, char
     return NFD_OKAY;
 }
 
-/* Paths belong to their set until NFD_PathSet_Free; the binding hands this a marshalled copy. */
+/* Paths belong to their set until NFD_PathSet_Free, so freeing one alone releases nothing. */
 void NFD_PathSet_FreePathU8(const char *filePath)
 {
     (void) filePath;

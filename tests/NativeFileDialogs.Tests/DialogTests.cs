@@ -84,7 +84,7 @@ public unsafe class DialogTests : IDisposable
         while (nfd.PathSetEnumeratorNext(enumerator, &path) == Result.Okay && path != null)
         {
             paths.Add(Marshal.PtrToStringUTF8((IntPtr) path));
-            nfd.PathSetFreePath(paths[^1]);
+            nfd.PathSetFreePath(path);
         }
         nfd.PathSetFreeEnum(enumerator);
         return paths.ToArray();
@@ -129,7 +129,7 @@ public unsafe class DialogTests : IDisposable
             sbyte* path;
             Assert.Equal(Result.Okay, nfd.PathSetGetPath(set, i, &path));
             byIndex[i] = Marshal.PtrToStringUTF8((IntPtr) path);
-            nfd.PathSetFreePath(byIndex[i]);
+            nfd.PathSetFreePath(path);
         }
         sbyte* beyond;
         var outOfRange = nfd.PathSetGetPath(set, count, &beyond);
