@@ -15,17 +15,18 @@ public class FileService
     {
         try
         {
-            // The token is set on the shared client's default headers, so it stays attached to
-            // later downloads that pass no token.
+            // The token, when given, goes with this request only, not on the shared client, so no
+            // later download carries it.
+            using var request = new HttpRequestMessage(HttpMethod.Get, fileUrl);
             if (!string.IsNullOrEmpty(token))
             {
                 // Gắn cái "chìa khóa" vào thùng thư
-                _httpClient.DefaultRequestHeaders.Authorization =
+                request.Headers.Authorization =
                     new AuthenticationHeaderValue("Bearer", token);
             }
             // ResponseHeadersRead returns as soon as headers arrive, so the body is copied as a
             // stream below.
-            using (var response = await _httpClient.GetAsync(fileUrl, HttpCompletionOption.ResponseHeadersRead))
+            using (var response = await _httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead))
             {
                 response.EnsureSuccessStatusCode();
                 using (var streamToReadFrom = await response.Content.ReadAsStreamAsync())

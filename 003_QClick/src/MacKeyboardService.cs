@@ -66,14 +66,14 @@ public class MacKeyboardService : IKeyboardService
 
         try
         {
-            // Each UTF-16 code unit is sent as its own event, so a character outside the BMP goes
-            // out as two separate surrogate events.
-            foreach (char ch in text)
+            // Each character is sent as its own event; one outside the BMP goes out as its
+            // surrogate pair in one event.
+            foreach (var ch in text.EnumerateRunes())
             {
                 try
                 {
                     // Chuyển ký tự thành mảng UTF-16 code unit
-                    var unicodeChars = new ushort[] { (ushort)ch };
+                    var unicodeChars = ch.ToString().Select(c => (ushort)c).ToArray();
 
                     // Tạo event rỗng (virtualKey=0, không phải mã phím thực)
                     nint eventDown = CGEventCreateKeyboardEvent(source, 0, true);
@@ -92,7 +92,7 @@ public class MacKeyboardService : IKeyboardService
                     }
 
                     // A 5 ms pause after each down and up event, so text costs about 10 ms per
-                    // code unit; 100 chars take about 1 second.
+                    // character; 100 chars take about 1 second.
                     Thread.Sleep(5);
 
                     // Key up

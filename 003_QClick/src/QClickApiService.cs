@@ -216,7 +216,7 @@ public class QClickApiService
         }
         catch (Exception ex)
         {
-            await ResourceFileHelper.AppendLogsAsync($"Exception endpoint:{endpoint}| Server Error (500): {ex.GetHashCode}");
+            await ResourceFileHelper.AppendLogsAsync($"Exception endpoint:{endpoint}| Server Error (500): {ex.Message}");
             Console.WriteLine($"Exception: {ex.Message}");
             return default;
         }
@@ -329,7 +329,7 @@ public class QClickApiService
         }
         catch (Exception ex)
         {
-            await ResourceFileHelper.AppendLogsAsync($"Exception endpoint:{endpoint}| Server Error (500): {ex.GetHashCode}");
+            await ResourceFileHelper.AppendLogsAsync($"Exception endpoint:{endpoint}| Server Error (500): {ex.Message}");
             Console.WriteLine($"Exception: {ex.Message}");
             return null;
         }

@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
@@ -155,5 +157,20 @@ public class AccountTests
 
         Assert.True(applied);
         Assert.True(File.Exists(Path.Combine(AppPaths.GetAppConfigDirectory("updates"), $"QClick-{ServerFixture.LatestVersion}.zip")));
+
+        // A download with a token leaves none behind for a later one without it to another server.
+        var files = new FileService();
+        Assert.True(await files.DownloadFileAsync(_server.UpdateUrl, Path.Combine(TestApp.ConfigHome, "feed.json"), "cloud-token"));
+        var port = new TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        var other = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
+        port.Stop();
+        using var listener = new HttpListener { Prefixes = { other } };
+        listener.Start();
+        var download = files.DownloadFileAsync(other + "release.zip", Path.Combine(TestApp.ConfigHome, "release.zip"));
+        var request = await listener.GetContextAsync();
+        Assert.Null(request.Request.Headers["Authorization"]);
+        request.Response.Close();
+        Assert.True(await download);
     }
 }

@@ -105,7 +105,17 @@ public class ScenariosTests
         await page.EndEditTitleCommand.ExecuteAsync(null);
         Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(script.SavePath)!, "Login_flow.qs")));
         Assert.True(File.Exists(script.SavePath));
+        await page.EndEditTitleCommand.ExecuteAsync(null);
+        Assert.Equal(["Login_flow.qs"], Directory.GetFiles(Path.GetDirectoryName(script.SavePath)!, "*.qs").Select(Path.GetFileName));
+        // A save that fails (a folder stands where the file goes) is told and tried again at the next save.
+        File.Delete(script.SavePath);
+        Directory.CreateDirectory(script.SavePath);
         view.FindControl<TextBox>("DescriptionBox")!.Text = "signs in";
+        await Settle();
+        Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t.Text?.Contains(script.SavePath) == true);
+        Directory.Delete(script.SavePath);
+        await GlobalUserData.UpdateUserData();
+        Assert.Contains("signs in", File.ReadAllText(script.SavePath));
 
         // Steps: two added, the first typed in, duplicated, the copy multiplied, moved and one deleted.
         await page.AddNewStepCommand.ExecuteAsync(null);
@@ -192,7 +202,7 @@ public class ScenariosTests
         loaded.Title = "Second name";
         await page.EndEditTitleCommand.ExecuteAsync(null);
         Assert.True(File.Exists(loaded.SavePath));
-        Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(loaded.SavePath)!, "Second name.qs")));
+        Assert.Equal(["Second name.qs"], Directory.GetFiles(Path.GetDirectoryName(loaded.SavePath)!, "*.qs").Select(Path.GetFileName));
         await UseMenu(view, "ScenarioList", loaded, "Duplicate Scenario");
         var duplicate = page.SelectedScripts!;
         Assert.NotEqual((loaded.Id, loaded.ReferenceId), (duplicate.Id, duplicate.ReferenceId));

@@ -190,7 +190,10 @@ namespace QClick.Common
         #region Lớp xử lý file và foder
         public static async Task CopyFileAsync(string sourceFile, string destFile, IProgress<double> progress = null, CancellationToken ct = default)
         {
-            destFile = destFile.Replace("file:", "").TrimStart('\\').TrimStart('/');
+            destFile = destFile.Replace("file:", "");
+            // Leading slashes go only on Windows ("/C:/a" from "file:///C:/a"); elsewhere they root the path.
+            if (OperatingSystem.IsWindows())
+                destFile = destFile.TrimStart('\\').TrimStart('/');
             var sourceInfo = new FileInfo(sourceFile);
             if (!sourceInfo.Exists)
                 throw new FileNotFoundException("Không tìm thấy file nguồn");
@@ -370,8 +373,9 @@ namespace QClick.Common
                     if (!dirInfo.Exists)
                         return 0L;
 
+                    // Subfolders that cannot be read are skipped (IgnoreInaccessible is on by default).
                     return dirInfo
-                        .EnumerateFiles("*", SearchOption.AllDirectories)
+                        .EnumerateFiles("*", new EnumerationOptions { RecurseSubdirectories = true })
                         .Sum(fi => fi.Length);
                 }
                 catch (UnauthorizedAccessException)

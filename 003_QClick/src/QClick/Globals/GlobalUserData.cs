@@ -10,6 +10,9 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.IO;
+using Avalonia.Threading;
+using QClick.Services.LanguageServices;
+using SukiUI.Toasts;
 
 namespace QClick.Globals
 {
@@ -144,13 +147,14 @@ namespace QClick.Globals
                             var joscriptCopy = QSukiHelper.DeepClone(item);
                             joscriptCopy.SyncAt = 0;
 
-                            old_scripts[item.ReferenceId] = Newtonsoft.Json.JsonConvert.SerializeObject(joscriptCopy);
                             var folder = Path.Combine(AppPaths.GetAppConfigDirectory("resources"), item.ReferenceId);
                             if (!Directory.Exists(folder))
                             {
                                 Directory.CreateDirectory(folder);
                             }
                             await ResourceFileHelper.SaveJsonToFile(item, folder, scriptFileName);
+                            // Marked saved only once written, so a failed write is tried again.
+                            old_scripts[item.ReferenceId] = Newtonsoft.Json.JsonConvert.SerializeObject(joscriptCopy);
                         }
                     }
                     await ProcessLoadForAScript(item);
@@ -158,9 +162,11 @@ namespace QClick.Globals
                 if (anyUpdate)
                     await ResourceFileHelper.SaveJsonToFile(scripts, userID + "_" + scriptsFileName);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                // The user learns that the change is not saved (the disk is full, access is denied).
+                Dispatcher.UIThread.Post(() => new SukiToastManager().CreateInfoToast()
+                    .WithTitle(new LanguageService().GetString("Notification")).WithContent(ex.Message).Queue());
             }
 
         }

@@ -594,14 +594,13 @@ public class ImageProcessService : IImageProcessService
         await writer.StoreAsync();
 
         var decoder = await BitmapDecoder.CreateAsync(stream);
-        var softwareBitmap = await decoder.GetSoftwareBitmapAsync();
+        using var softwareBitmap = await decoder.GetSoftwareBitmapAsync();
 
         var ocrEngine = OcrEngine.TryCreateFromUserProfileLanguages();
         if (ocrEngine == null)
         {
-            // This message is returned as if it were recognized text. Callers get this string, not
-            // an empty result or an exception.
-            return "OCR Engine không khả dụng.";
+            // No engine for the profile's languages: no text, as RecognizeWindowsPreferNumber answers.
+            return string.Empty;
         }
         OcrResult result = await ocrEngine.RecognizeAsync(softwareBitmap);
         return result.Text;
@@ -700,7 +699,7 @@ public class ImageProcessService : IImageProcessService
         try
         {
             using var ms = new MemoryStream(imageBytes);
-            var img = System.Drawing.Image.FromStream(ms);
+            using var img = System.Drawing.Image.FromStream(ms);
             img.Save(name, System.Drawing.Imaging.ImageFormat.Png);
         }
         catch (Exception)

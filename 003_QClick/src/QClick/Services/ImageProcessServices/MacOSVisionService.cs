@@ -265,17 +265,21 @@ namespace QClick.Services.ImageProcessServices
                                 }
 
                                 double score = CalculateMatchScore(templateData, screenshotPixels, screenshotW, x, y);
+                                // A position whose box overlaps the best's is the same hit a few
+                                // pixels off, so only a position clear of it can be the runner-up.
+                                bool clear = Math.Abs(x - local.BestX) >= templateW || Math.Abs(y - local.BestY) >= templateH;
 
                                 if (score > local.BestScore)
                                 {
-                                    // A new best pushes the old best down, so the runner-up stays
-                                    // a genuinely different position.
-                                    local.SecondBestScore = local.BestScore;
+                                    // A new best pushes the old best down when clear of it, so the
+                                    // runner-up stays a genuinely different position.
+                                    if (clear)
+                                        local.SecondBestScore = local.BestScore;
                                     local.BestScore = score;
                                     local.BestX = x;
                                     local.BestY = y;
                                 }
-                                else if (score > local.SecondBestScore)
+                                else if (clear && score > local.SecondBestScore)
                                 {
                                     local.SecondBestScore = score;
                                 }
@@ -290,16 +294,18 @@ namespace QClick.Services.ImageProcessServices
 
                             lock (bestLock)
                             {
+                                bool clear = Math.Abs(local.BestX - bestX) >= templateW || Math.Abs(local.BestY - bestY) >= templateH;
                                 if (local.BestScore > bestScore)
                                 {
                                     // When one thread's best is beaten, it is kept as a candidate
-                                    // for the global runner-up.
-                                    secondBestScore = Math.Max(secondBestScore, bestScore);
+                                    // for the global runner-up if clear of the new best.
+                                    if (clear)
+                                        secondBestScore = Math.Max(secondBestScore, bestScore);
                                     bestScore = local.BestScore;
                                     bestX = local.BestX;
                                     bestY = local.BestY;
                                 }
-                                else if (local.BestScore > secondBestScore)
+                                else if (clear && local.BestScore > secondBestScore)
                                 {
                                     secondBestScore = local.BestScore;
                                 }
@@ -386,8 +392,8 @@ namespace QClick.Services.ImageProcessServices
                 double gap = bestScore - secondBestScore;
                 Console.WriteLine($"[Vision] Best gap: {gap:F4} (best={bestScore:F4}, second={secondBestScore:F4})");
                 
-                // A score above threshold is still rejected if another position scores within
-                // 0.015, because the hit would be ambiguous.
+                // A score above threshold is still rejected if another position clear of it scores
+                // within 0.015, because the hit would be ambiguous.
                 if (bestScore >= minConfidence && bestX >= 0 && bestY >= 0 && gap >= 0.015)
                 {
                     Console.WriteLine($"[Vision] SUCCESS: Found match at ({bestX},{bestY}) with confidence={bestScore:F4}");

@@ -120,7 +120,7 @@ public byte[] Capture(int width, int height)
             RedirectStandardError = false
         };
         
-        var process = Process.Start(startInfo);
+        using var process = Process.Start(startInfo);
         
         // Wait for capture with timeout
         if (process != null)
@@ -159,7 +159,7 @@ public byte[] Capture(int width, int height)
                     RedirectStandardError = false
                 };
                 
-                var displayProcess = Process.Start(displayStartInfo);
+                using var displayProcess = Process.Start(displayStartInfo);
                 
                 if (displayProcess != null)
                 {

@@ -41,7 +41,7 @@ public partial class DialogChooseStep : SukiWindow
     }
     private void ConfirmClick(object sender, RoutedEventArgs e)
     {
-        ResultStep = (StepListBox.SelectedItem as Step).Code;
+        ResultStep = (StepListBox.SelectedItem as Step)?.Code;
         this.Close();
     }
 
