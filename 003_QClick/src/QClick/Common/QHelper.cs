@@ -373,9 +373,10 @@ namespace QClick.Common
                     if (!dirInfo.Exists)
                         return 0L;
 
-                    // Subfolders that cannot be read are skipped (IgnoreInaccessible is on by default).
+                    // Subfolders that cannot be read are skipped (IgnoreInaccessible is on by default);
+                    // hidden and system files still count.
                     return dirInfo
-                        .EnumerateFiles("*", new EnumerationOptions { RecurseSubdirectories = true })
+                        .EnumerateFiles("*", new EnumerationOptions { RecurseSubdirectories = true, AttributesToSkip = 0 })
                         .Sum(fi => fi.Length);
                 }
                 catch (UnauthorizedAccessException)
