@@ -46,20 +46,53 @@ public static class WindowsScreenCaptureService
         public int Height { get; set; }
     }
 
+    // The ANSI DEVMODE, as EnumDisplaySettings is declared; dmSize is set to
+    // Marshal.SizeOf<DEVMODE>() before the call.
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
     public struct DEVMODE
     {
         public const int DM_PELSWIDTH = 0x00080000;
         public const int DM_PELSHEIGHT = 0x00100000;
-        public int dmSize;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)] public string dmDeviceName;
+        public short dmSpecVersion;
+        public short dmDriverVersion;
+        public short dmSize;
+        public short dmDriverExtra;
         public int dmFields;
+        public int dmPositionX;
+        public int dmPositionY;
+        public int dmDisplayOrientation;
+        public int dmDisplayFixedOutput;
+        public short dmColor;
+        public short dmDuplex;
+        public short dmYResolution;
+        public short dmTTOption;
+        public short dmCollate;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)] public string dmFormName;
+        public short dmLogPixels;
+        public int dmBitsPerPel;
         public int dmPelsWidth;
         public int dmPelsHeight;
+        public int dmDisplayFlags;
+        public int dmDisplayFrequency;
+        public int dmICMMethod;
+        public int dmICMIntent;
+        public int dmMediaType;
+        public int dmDitherType;
+        public int dmReserved1;
+        public int dmReserved2;
+        public int dmPanningWidth;
+        public int dmPanningHeight;
     }
 
 
     // 显卡设备
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
     public struct DISPLAY_DEVICE
     {
+        // Set to Marshal.SizeOf<DISPLAY_DEVICE>() before the call.
+        public int cb;
+
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)] public string DeviceName;
 
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)] public string DeviceString;
@@ -67,9 +100,9 @@ public static class WindowsScreenCaptureService
         public int StateFlags;
 
         // 备用
-        public IntPtr DeviceID;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)] public string DeviceID;
 
         // 备用
-        public IntPtr DeviceKey;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)] public string DeviceKey;
     }
 }

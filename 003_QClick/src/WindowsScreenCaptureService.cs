@@ -31,8 +31,11 @@ public class WindowsScreenCaptureService : IScreenCaptureService
     }
 
     // Structures for EnumDisplayDevices and EnumDisplaySettings
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
     public struct DISPLAY_DEVICE
     {
+        // Set to Marshal.SizeOf<DISPLAY_DEVICE>() before the call.
+        public int cb;
         /// <summary>
         /// Fixed-size inline strings match the native struct layout that user32 fills in.
         /// </summary>
@@ -41,10 +44,15 @@ public class WindowsScreenCaptureService : IScreenCaptureService
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
         public string DeviceString;
         public int StateFlags;
-        public IntPtr DeviceID;
-        public IntPtr DeviceKey;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+        public string DeviceID;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+        public string DeviceKey;
     }
 
+    // The ANSI DEVMODE, as EnumDisplaySettings is declared; dmSize is set to
+    // Marshal.SizeOf<DEVMODE>() before the call.
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
     public struct DEVMODE
     {
         /// <summary>
@@ -52,10 +60,38 @@ public class WindowsScreenCaptureService : IScreenCaptureService
         /// </summary>
         public const int DM_PELSWIDTH = 0x80000;
         public const int DM_PELSHEIGHT = 0x100000;
-        public int dmSize;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+        public string dmDeviceName;
+        public short dmSpecVersion;
+        public short dmDriverVersion;
+        public short dmSize;
+        public short dmDriverExtra;
         public int dmFields;
+        public int dmPositionX;
+        public int dmPositionY;
+        public int dmDisplayOrientation;
+        public int dmDisplayFixedOutput;
+        public short dmColor;
+        public short dmDuplex;
+        public short dmYResolution;
+        public short dmTTOption;
+        public short dmCollate;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+        public string dmFormName;
+        public short dmLogPixels;
+        public int dmBitsPerPel;
         public int dmPelsWidth;
         public int dmPelsHeight;
+        public int dmDisplayFlags;
+        public int dmDisplayFrequency;
+        public int dmICMMethod;
+        public int dmICMIntent;
+        public int dmMediaType;
+        public int dmDitherType;
+        public int dmReserved1;
+        public int dmReserved2;
+        public int dmPanningWidth;
+        public int dmPanningHeight;
     }
 
     /// <summary>

@@ -39,5 +39,15 @@ public class PropertyGridTests
         step.Description = "changed in code";
         Dispatcher.UIThread.RunJobs();
         Assert.Equal("changed in code", ((TextBox)Editor("Mô tả")).Text);
+
+        // Unloaded and loaded again with the same step, the grid still follows it.
+        var dialog = window.Content;
+        window.Content = null;
+        Dispatcher.UIThread.RunJobs();
+        window.Content = dialog;
+        Dispatcher.UIThread.RunJobs();
+        step.Description = "changed after a reload";
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal("changed after a reload", ((TextBox)Editor("Mô tả")).Text);
     }
 }

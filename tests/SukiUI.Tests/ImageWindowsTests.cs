@@ -4,7 +4,9 @@ using Avalonia.Controls.Shapes;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Media.Imaging;
 using Avalonia.Threading;
+using SkiaSharp;
 using SukiUI.Controls;
 using SukiUI.Models;
 using Xunit;
@@ -79,5 +81,23 @@ public class ImageWindowsTests
         Assert.True(closed);
         Assert.False(Directory.Exists(System.IO.Path.Combine(TestApp.ConfigHome, "QClick", "resources", "shot")));
         Assert.Equal("c.png", data.Path);
+    }
+
+    [AvaloniaFact]
+    public void A_cropped_bitmap_saves_only_its_region()
+    {
+        using var source = new Bitmap(new MemoryStream(TestApp.MakePng(100, 80)));
+        var crop = new CroppedBitmap(source, new PixelRect(10, 20, 30, 15));
+        var file = System.IO.Path.Combine(TestApp.ConfigHome, "cropped.png");
+
+        foreach (var save in new Action<CroppedBitmap, string>[] { ImageManagerWindow.SaveCroppedBitmapAsPng, ImageDragManagerWindow.SaveCroppedBitmapAsPng })
+        {
+            File.Delete(file);
+            save(crop, file);
+            using var saved = SKBitmap.Decode(file);
+            Assert.Equal((30, 15), (saved.Width, saved.Height));
+            Assert.Equal(new SKColor(10, 20, 200), saved.GetPixel(0, 0));
+            Assert.Equal(new SKColor(39, 34, 200), saved.GetPixel(29, 14));
+        }
     }
 }

@@ -39,6 +39,19 @@ namespace SukiUI.Controls
             Background = Brushes.Blue;
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            // The window is not shown again, so the two images loaded on Opened go with it. The
+            // canvas handler runs twice per click (XAML and AttachEventHandlers), so Source is
+            // cleared too and the second run finds no image.
+            foreach (var image in new[] { this.FindControl<Image>("ImageElement"), this.FindControl<Image>("ImageElementBG") })
+            {
+                (image.Source as Bitmap)?.Dispose();
+                image.Source = null;
+            }
+        }
+
         private void ImageClickManagerWindow_Loaded(object? sender, RoutedEventArgs e)
         {
 

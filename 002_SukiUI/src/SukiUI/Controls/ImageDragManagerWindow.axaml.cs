@@ -84,6 +84,14 @@ public partial class ImageDragManagerWindow : Window
         AttachEventHandlers();
     }
 
+    protected override void OnClosed(EventArgs e)
+    {
+        base.OnClosed(e);
+        // The window is not shown again, so the two images loaded on open go with it.
+        (this.FindControl<Avalonia.Controls.Image>("ImageElement").Source as Bitmap)?.Dispose();
+        (this.FindControl<Avalonia.Controls.Image>("ImageElementBG").Source as Bitmap)?.Dispose();
+    }
+
     private void AttachEventHandlers()
     {
         _canvas = this.FindControl<Canvas>("DrawingCanvas");
@@ -160,8 +168,10 @@ public partial class ImageDragManagerWindow : Window
     {
         // Chuyển byte[] thành Bitmap
         using (var memoryStream = new System.IO.MemoryStream(imageBytes))
+        using (var tempBitmap = new System.Drawing.Bitmap(memoryStream))
         {
-            return new System.Drawing.Bitmap(memoryStream);
+            // The copy does not depend on the stream, which is disposed on return.
+            return new System.Drawing.Bitmap(tempBitmap);
         }
     }
     private void Canvas_PointerPressed(object? sender, PointerPressedEventArgs e)
@@ -191,6 +201,8 @@ public partial class ImageDragManagerWindow : Window
         double height = currentPoint.Y - _startPoint.Y;
 
         // Đưa về vị trí trên canvas đúng
+        Canvas.SetLeft(_rect, _startPoint.X);
+        Canvas.SetTop(_rect, _startPoint.Y);
         if (width < 0)
         {
             // When dragging left or up, the rectangle's origin follows the pointer, because Width
@@ -280,7 +292,14 @@ public partial class ImageDragManagerWindow : Window
 
     public static void SaveCroppedBitmapAsPng(CroppedBitmap croppedBitmap, string filePath)
     {
-        (croppedBitmap.Source as Bitmap).Save(filePath);
+        // The crop is drawn into a bitmap of its own pixel size, so only SourceRect is saved.
+        var source = (Bitmap)croppedBitmap.Source;
+        using var target = new RenderTargetBitmap(PixelSize.FromSizeWithDpi(croppedBitmap.Size, source.Dpi), source.Dpi);
+        using (var context = target.CreateDrawingContext())
+        {
+            context.DrawImage(croppedBitmap, new Rect(croppedBitmap.Size));
+        }
+        target.Save(filePath);
     }
 
     public static void SaveMemoryStreamToFileAndReturnByteArray(MemoryStream memoryStream, string filePath)

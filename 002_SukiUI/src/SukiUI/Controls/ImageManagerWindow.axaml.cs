@@ -361,7 +361,14 @@ private void ImageManagerWindow_KeyDown(object sender, KeyEventArgs e)
     
     public static void SaveCroppedBitmapAsPng(CroppedBitmap croppedBitmap, string filePath)
     {
-        (croppedBitmap.Source as Bitmap).Save(filePath);
+        // The crop is drawn into a bitmap of its own pixel size, so only SourceRect is saved.
+        var source = (Bitmap)croppedBitmap.Source;
+        using var target = new RenderTargetBitmap(PixelSize.FromSizeWithDpi(croppedBitmap.Size, source.Dpi), source.Dpi);
+        using (var context = target.CreateDrawingContext())
+        {
+            context.DrawImage(croppedBitmap, new Rect(croppedBitmap.Size));
+        }
+        target.Save(filePath);
     }
     
     public static void SaveMemoryStreamToFileAndReturnByteArray(MemoryStream memoryStream, string filePath)

@@ -67,14 +67,27 @@ public partial class PropertyGrid : UserControl
             return;
         }
 
+        // The previous item's view model stops following it.
+        this.Instance?.Dispose();
         this.Instance = new InstanceViewModel(item);
+    }
+
+    protected override void OnLoaded(RoutedEventArgs e)
+    {
+        base.OnLoaded(e);
+        // A grid loaded again gets a new view model of its Item.
+        if (this.Instance is null)
+        {
+            this.SetItem(this.Item);
+        }
     }
 
     protected override void OnUnloaded(RoutedEventArgs e)
     {
         base.OnUnloaded(e);
         // Instance stays null if no item was ever set. Otherwise it is disposed each time the grid
-        // unloads.
+        // unloads, and made again from Item when the grid loads.
         this.Instance?.Dispose();
+        this.Instance = null;
     }
 }

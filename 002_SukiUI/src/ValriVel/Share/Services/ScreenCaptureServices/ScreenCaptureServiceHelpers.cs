@@ -36,7 +36,7 @@ public static class MacOSScreenCaptureCommand
                 process.WaitForExit(5000);
                 try
                 {
-                    var stderrText = stderrTask.Result; // small output; safe to read after wait
+                    var stderrText = process.HasExited ? stderrTask.Result : null; // small output; a tool still running leaves it unread
                     if (!string.IsNullOrWhiteSpace(stderrText))
                         Console.Error.WriteLine($"[valrivel] screencapture stderr: {stderrText}");
                 }
@@ -108,7 +108,7 @@ public static class MacOSScreenCaptureCommand
                                     p2.WaitForExit(3000);
                                     try
                                     {
-                                        var stderrText2 = stderrTask2.Result;
+                                        var stderrText2 = p2.HasExited ? stderrTask2.Result : null;
                                         if (!string.IsNullOrWhiteSpace(stderrText2))
                                             Console.Error.WriteLine($"[valrivel] screencapture -D {di} stderr: {stderrText2}");
                                     }
