@@ -3,8 +3,7 @@ using CommunityToolkit.Mvvm.Input;
 using SukiUI.Models;
 using Avalonia.Collections;
 using System.Collections.Generic;
-using Melberen.Models;
-using Melberen.Features.DataGridExample;
+using SukiUI.Demo.Models;
 namespace SukiUI.Demo.Features.DataGridExample;
 
 public partial class DataGridExampleViewModel : ViewModelBase

@@ -1,17 +1,7 @@
 using System.Collections.Generic;
-using Melberen.Models;
+using SukiUI.Demo.Models;
 
-namespace Melberen.Models
-{
-    /// <summary>
-    /// A row of the data grid example; the example reads no member of it.
-    /// </summary>
-    public class Pokemon
-    {
-    }
-}
-
-namespace Melberen.Features.DataGridExample
+namespace SukiUI.Demo.Features.DataGridExample
 {
     /// <summary>
     /// The rows the data grid example shows: none are shipped with the app.
