@@ -214,15 +214,15 @@ public static class ScreenCaptureServiceHelpers
     /// <summary>
     /// Platforms other than Windows and macOS get an empty array.
     /// </summary>
-    public static byte[] CreateScreenCaptureService(int @with, int height)
+    public static byte[] CreateScreenCaptureService(int width, int height)
     {
         if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
         {
-            return WindowsScreenCaptureService.Capture(@with, height);
+            return WindowsScreenCaptureService.Capture(width, height);
         }
         else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
         {
-            return MacOSScreenCaptureCommand.Capture(@with, height);
+            return MacOSScreenCaptureCommand.Capture(width, height);
         }
 
         return Array.Empty<byte>();
