@@ -85,74 +85,74 @@ public static class MacOSScreenCaptureCommand
                     if (maxR - minR < 12 && maxG - minG < 12 && maxB - minB < 12)
                     {
                         // Try per-display captures (-D index) to determine if content exists on a different screen
-                        for (int di = 1; di <= 4; di++)
+                        for (int display = 1; display <= 4; display++)
                         {
                             // Each display attempt gets its own file name.
-                            var tempPath2 = Path.Combine(Path.GetTempPath(), $"valrivel_shot_{Guid.NewGuid():N}_d{di}.png");
+                            var displayPath = Path.Combine(Path.GetTempPath(), $"valrivel_shot_{Guid.NewGuid():N}_d{display}.png");
                             try
                             {
-                                var psi2 = new System.Diagnostics.ProcessStartInfo
+                                var displayPsi = new System.Diagnostics.ProcessStartInfo
                                 {
                                     FileName = "screencapture",
-                                    Arguments = $"-x -D {di} -t png \"{tempPath2}\"",
+                                    Arguments = $"-x -D {display} -t png \"{displayPath}\"",
                                     CreateNoWindow = true,
                                     UseShellExecute = false,
                                     RedirectStandardError = true
                                 };
-                                using var p2 = System.Diagnostics.Process.Start(psi2);
-                                if (p2 != null)
+                                using var displayProcess = System.Diagnostics.Process.Start(displayPsi);
+                                if (displayProcess != null)
                                 {
-                                    var stderrTask2 = p2.StandardError.ReadToEndAsync();
+                                    var displayStderrTask = displayProcess.StandardError.ReadToEndAsync();
                                     // Each display gets 3 s, so the worst case is 5 s plus 4×3 s =
                                     // 17 s.
-                                    p2.WaitForExit(3000);
+                                    displayProcess.WaitForExit(3000);
                                     try
                                     {
-                                        var stderrText2 = p2.HasExited ? stderrTask2.Result : null;
-                                        if (!string.IsNullOrWhiteSpace(stderrText2))
-                                            Console.Error.WriteLine($"[valrivel] screencapture -D {di} stderr: {stderrText2}");
+                                        var displayStderrText = displayProcess.HasExited ? displayStderrTask.Result : null;
+                                        if (!string.IsNullOrWhiteSpace(displayStderrText))
+                                            Console.Error.WriteLine($"[valrivel] screencapture -D {display} stderr: {displayStderrText}");
                                     }
                                     catch { }
                                 }
 
-                                if (File.Exists(tempPath2))
+                                if (File.Exists(displayPath))
                                 {
-                                    var data2 = File.ReadAllBytes(tempPath2);
+                                    var displayData = File.ReadAllBytes(displayPath);
                                     try
                                     {
-                                        using var ms2 = new MemoryStream(data2);
-                                        using var sk2 = SkiaSharp.SKBitmap.Decode(ms2);
-                                        if (sk2 != null && sk2.Width > 0 && sk2.Height > 0)
+                                        using var displayStream = new MemoryStream(displayData);
+                                        using var displayBitmap = SkiaSharp.SKBitmap.Decode(displayStream);
+                                        if (displayBitmap != null && displayBitmap.Width > 0 && displayBitmap.Height > 0)
                                         {
                                             // This uses a 10×10 sample grid. Content means any
                                             // channel spans 12 or more, the inverse of the earlier
                                             // test.
-                                            int sx2 = Math.Max(1, sk2.Width / 10);
-                                            int sy2 = Math.Max(1, sk2.Height / 10);
-                                            byte mr2 = 255, mg2 = 255, mb2 = 255;
-                                            byte Mr2 = 0, Mg2 = 0, Mb2 = 0;
-                                            for (int y = 0; y < sk2.Height; y += sy2)
+                                            int displaySampleX = Math.Max(1, displayBitmap.Width / 10);
+                                            int displaySampleY = Math.Max(1, displayBitmap.Height / 10);
+                                            byte displayMinR = 255, displayMinG = 255, displayMinB = 255;
+                                            byte displayMaxR = 0, displayMaxG = 0, displayMaxB = 0;
+                                            for (int y = 0; y < displayBitmap.Height; y += displaySampleY)
                                             {
-                                                for (int x = 0; x < sk2.Width; x += sx2)
+                                                for (int x = 0; x < displayBitmap.Width; x += displaySampleX)
                                                 {
-                                                    var c = sk2.GetPixel(x, y);
-                                                    if (c.Red < mr2) mr2 = c.Red;
-                                                    if (c.Green < mg2) mg2 = c.Green;
-                                                    if (c.Blue < mb2) mb2 = c.Blue;
-                                                    if (c.Red > Mr2) Mr2 = c.Red;
-                                                    if (c.Green > Mg2) Mg2 = c.Green;
-                                                    if (c.Blue > Mb2) Mb2 = c.Blue;
+                                                    var c = displayBitmap.GetPixel(x, y);
+                                                    if (c.Red < displayMinR) displayMinR = c.Red;
+                                                    if (c.Green < displayMinG) displayMinG = c.Green;
+                                                    if (c.Blue < displayMinB) displayMinB = c.Blue;
+                                                    if (c.Red > displayMaxR) displayMaxR = c.Red;
+                                                    if (c.Green > displayMaxG) displayMaxG = c.Green;
+                                                    if (c.Blue > displayMaxB) displayMaxB = c.Blue;
                                                 }
                                             }
 
-                                            if ((Mr2 - mr2) >= 12 || (Mg2 - mg2) >= 12 || (Mb2 - mb2) >= 12)
+                                            if ((displayMaxR - displayMinR) >= 12 || (displayMaxG - displayMinG) >= 12 || (displayMaxB - displayMinB) >= 12)
                                             {
-                                                // Found content on display di; return this image
-                                                try { File.Delete(tempPath2); } catch { }
+                                                // Found content on this display; return this image
+                                                try { File.Delete(displayPath); } catch { }
                                                 // The first display showing content wins, and later
                                                 // indices are not tried. The main temp file is still
                                                 // removed in finally.
-                                                return data2;
+                                                return displayData;
                                             }
                                         }
                                     }
@@ -160,7 +160,7 @@ public static class MacOSScreenCaptureCommand
 
                                     // A blank or undecodable display image is deleted before the
                                     // next index is tried.
-                                    try { if (File.Exists(tempPath2)) File.Delete(tempPath2); } catch { }
+                                    try { if (File.Exists(displayPath)) File.Delete(displayPath); } catch { }
                                 }
                             }
                             catch { }
