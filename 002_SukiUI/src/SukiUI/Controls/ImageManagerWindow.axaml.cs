@@ -288,10 +288,10 @@ private void ImageManagerWindow_KeyDown(object sender, KeyEventArgs e)
         Console.WriteLine($"[qclick] ImageManagerWindow: saving crop file='{fileName}' full='{fileNameFull}' folders='{folders}' cropRect=({topLeftX},{topLeftY},{widthCrop},{heightCrop})");
 
         // Convert crop rect from window coords to captured-image pixel coords using captured metadata
-        var cropXInt2 = (int)Math.Round(topLeftX * _captureScaleX);
-        var cropYInt2 = (int)Math.Round(topLeftY * _captureScaleY);
-        var cropWInt2 = (int)Math.Round(widthCrop * _captureScaleX);
-        var cropHInt2 = (int)Math.Round(heightCrop * _captureScaleY);
+        var cropX = (int)Math.Round(topLeftX * _captureScaleX);
+        var cropY = (int)Math.Round(topLeftY * _captureScaleY);
+        var cropW = (int)Math.Round(widthCrop * _captureScaleX);
+        var cropH = (int)Math.Round(heightCrop * _captureScaleY);
         
         // Clamp crop rect to screenshot bounds to prevent sizer issues
         if (_screenshotPixelWidth > 0 && _screenshotPixelHeight > 0)
@@ -299,16 +299,16 @@ private void ImageManagerWindow_KeyDown(object sender, KeyEventArgs e)
             // X and Y are clamped first because the width and height limits below depend on them.
             // Width and height are at least 1, so the rectangle is never empty. For example, x
             // 2800 with width 400 on a 2880-pixel bitmap keeps width 80.
-            cropXInt2 = Math.Max(0, Math.Min(cropXInt2, _screenshotPixelWidth - 1));
-            cropYInt2 = Math.Max(0, Math.Min(cropYInt2, _screenshotPixelHeight - 1));
-            cropWInt2 = Math.Max(1, Math.Min(cropWInt2, _screenshotPixelWidth - cropXInt2));
-            cropHInt2 = Math.Max(1, Math.Min(cropHInt2, _screenshotPixelHeight - cropYInt2));
+            cropX = Math.Max(0, Math.Min(cropX, _screenshotPixelWidth - 1));
+            cropY = Math.Max(0, Math.Min(cropY, _screenshotPixelHeight - 1));
+            cropW = Math.Max(1, Math.Min(cropW, _screenshotPixelWidth - cropX));
+            cropH = Math.Max(1, Math.Min(cropH, _screenshotPixelHeight - cropY));
         }
 
-        Console.WriteLine($"[qclick] ImageManagerWindow: pixel crop=({cropXInt2},{cropYInt2},{cropWInt2},{cropHInt2}) scale=({_captureScaleX:F3},{_captureScaleY:F3})");
+        Console.WriteLine($"[qclick] ImageManagerWindow: pixel crop=({cropX},{cropY},{cropW},{cropH}) scale=({_captureScaleX:F3},{_captureScaleY:F3})");
         
         // Create crop rectangle using System.Drawing
-        var cropRect = new System.Drawing.Rectangle(cropXInt2, cropYInt2, cropWInt2, cropHInt2);
+        var cropRect = new System.Drawing.Rectangle(cropX, cropY, cropW, cropH);
         
         // Save cropped main image
         QSukiHelper.CropImageAndSaveFromBytes(screenShotImageBytes, cropRect, fileName, folders);
@@ -331,10 +331,10 @@ private void ImageManagerWindow_KeyDown(object sender, KeyEventArgs e)
         var borderScaleX = (int)Math.Round(borderSize * _captureScaleX);
         var borderScaleY = (int)Math.Round(borderSize * _captureScaleY);
         
-        var expandedCropX = cropXInt2 - borderScaleX;
-        var expandedCropY = cropYInt2 - borderScaleY;
-        var expandedCropW = cropWInt2 + (borderScaleX * 2);
-        var expandedCropH = cropHInt2 + (borderScaleY * 2);
+        var expandedCropX = cropX - borderScaleX;
+        var expandedCropY = cropY - borderScaleY;
+        var expandedCropW = cropW + (borderScaleX * 2);
+        var expandedCropH = cropH + (borderScaleY * 2);
         // Create expanded crop rectangle
         var expandedCropRect = new System.Drawing.Rectangle(expandedCropX, expandedCropY, expandedCropW, expandedCropH);
         
@@ -343,8 +343,8 @@ private void ImageManagerWindow_KeyDown(object sender, KeyEventArgs e)
         try
         {
             var savedFullPath = System.IO.Path.Combine(QSukiHelper.GetAppConfigDirectory("resources"), folders, fileNameFull);
-            var exists2 = File.Exists(savedFullPath);
-            Console.WriteLine($"[qclick] ImageManagerWindow full saved: {savedFullPath} | exists:{exists2}");
+            var fullExists = File.Exists(savedFullPath);
+            Console.WriteLine($"[qclick] ImageManagerWindow full saved: {savedFullPath} | exists:{fullExists}");
         }
         catch
         {
