@@ -55,9 +55,9 @@ public partial class ImageDragManagerWindow : Window
         {
             // A new Guid per call gives each saved PNG a distinct name. The path is relative, so
             // it resolves against the current working directory.
-            string NewGuid = $"img_{Guid.NewGuid()}.png";
-            bitmap.Save(NewGuid);
-            return NewGuid;
+            string fileName = $"img_{Guid.NewGuid()}.png";
+            bitmap.Save(fileName);
+            return fileName;
         }
     }
     private void InitializeComponent()
@@ -100,14 +100,14 @@ public partial class ImageDragManagerWindow : Window
 
         // DataContext must be an ImageDragData. Images load from resources/Folders/Path and
         // resources/Folders/PathBG.
-        var obj = DataContext as ImageDragData;
-        image.Source = new Bitmap(Path.Combine(GetAppConfigDirectory("resources"), obj.Folders, obj.Path));
-        imageBG.Source = new Bitmap(Path.Combine(GetAppConfigDirectory("resources"), obj.Folders, obj.PathBG));
+        var data = DataContext as ImageDragData;
+        image.Source = new Bitmap(Path.Combine(GetAppConfigDirectory("resources"), data.Folders, data.Path));
+        imageBG.Source = new Bitmap(Path.Combine(GetAppConfigDirectory("resources"), data.Folders, data.PathBG));
 
-        RectTop= obj.DragTop;
-        RectLeft = obj.DragLeft;
-        RectBottom = obj.DragBot;
-        RectRight = obj.DragRight;
+        RectTop= data.DragTop;
+        RectLeft = data.DragLeft;
+        RectBottom = data.DragBot;
+        RectRight = data.DragRight;
         double imageWidth = image.Source.Size.Width;
         double imageHeight = image.Source.Size.Height;
 
@@ -257,7 +257,7 @@ public partial class ImageDragManagerWindow : Window
         int relativeRight = (int)(right - imageX);
         int relativeBottom = (int)(bottom - imageY);
 
-        var obj = DataContext as ImageDragData;
+        var data = DataContext as ImageDragData;
         // Result is set only here. Closing with Escape leaves it unassigned.
         Result = new ImageDragData
         {
@@ -265,7 +265,7 @@ public partial class ImageDragManagerWindow : Window
             DragLeft = relativeLeft,
             DragBot = relativeBottom,
             DragRight = relativeRight,
-            Path = obj.Path
+            Path = data.Path
         };
         this.Close();
     }
