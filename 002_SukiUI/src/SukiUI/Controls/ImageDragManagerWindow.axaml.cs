@@ -28,7 +28,7 @@ public partial class ImageDragManagerWindow : Window
     public ImageDragManagerWindow()
     {
         InitializeComponent();
-        this.KeyDown += ImageManagerWindow_KeyDown;
+        this.KeyDown += ImageDragManagerWindow_KeyDown;
     }
 
     public double RectTop { get; set; }
@@ -42,7 +42,7 @@ public partial class ImageDragManagerWindow : Window
     {
         txtImageSource.Text= BitmapToByteArray(ImageElement.Source as Bitmap);
     }
-    private void ImageManagerWindow_KeyDown(object sender, KeyEventArgs e)
+    private void ImageDragManagerWindow_KeyDown(object sender, KeyEventArgs e)
     {
         if (e.Key == Key.Escape)
         {
