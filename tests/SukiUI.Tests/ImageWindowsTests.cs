@@ -68,7 +68,7 @@ public class ImageWindowsTests
     [AvaloniaFact]
     public void The_image_manager_with_an_empty_capture_closes_without_saving()
     {
-        // On Linux the capture returns nothing (PLAN section 6).
+        // On Linux the capture returns nothing.
         var data = new ImageData { Folders = "shot", Path = "c.png", PathBG = "c_bg.png" };
         var window = Open(new ImageManagerWindow { DataContext = data });
         var closed = false;
