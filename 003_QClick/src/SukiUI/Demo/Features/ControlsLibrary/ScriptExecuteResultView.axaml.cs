@@ -32,7 +32,7 @@ public partial class ScriptExecuteResultView : UserControl
     /// <summary>
     /// One history card; the list's item template.
     /// </summary>
-    private static Control CreateHistoryItem() => (Control)XamlClosure_18.Build_3(null);
+    private static Control CreateHistoryItem() => (Control)HistoryCard.Build(null);
 
     private void InitializeComponent()
     {

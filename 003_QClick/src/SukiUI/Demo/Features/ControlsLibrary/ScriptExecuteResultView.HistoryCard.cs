@@ -13,14 +13,14 @@ namespace SukiUI.Demo.Features.ControlsLibrary;
 
 public partial class ScriptExecuteResultView : UserControl
 {
-    private partial class XamlClosure_18
+    private partial class HistoryCard
     {
         /// <summary>
         /// Builds one result card per list item; every binding without a RelativeSource resolves
         /// against the item's own DataContext, so the item must expose ScriptCode, ScriptTitle,
         /// StartAtText, TotalTimeExecuteText, Source, StatusColor, StatusName, IsShowCancelTask and ID.
         /// </summary>
-        public static object Build_3(IServiceProvider serviceProvider)
+        public static object Build(IServiceProvider serviceProvider)
         {
             // Only the 4-unit left border is drawn, giving the card a coloured edge; the
             // background colour has zero alpha, so it is fully transparent and the glass effect
