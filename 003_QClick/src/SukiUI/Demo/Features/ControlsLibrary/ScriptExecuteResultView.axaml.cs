@@ -43,7 +43,7 @@ public partial class ScriptExecuteResultView : UserControl
 
         var enumToBoolConverter = FindConverter("EnumToBoolConverter");
 
-        var addScriptButton = new Button
+        var historyMenuButton = new Button
         {
             Name = "AddScriptBtn",
             [Grid.ColumnProperty] = 1,
@@ -62,16 +62,16 @@ public partial class ScriptExecuteResultView : UserControl
             },
             Content = new PathIcon { Width = 12, Height = 12, Data = Icons.Menu }
         };
-        nameScope.Register("AddScriptBtn", addScriptButton);
+        nameScope.Register("AddScriptBtn", historyMenuButton);
 
-        Interaction.GetBehaviors(addScriptButton).Add(new EventTriggerBehavior
+        Interaction.GetBehaviors(historyMenuButton).Add(new EventTriggerBehavior
         {
             EventName = "Click",
             Actions =
             {
                 new CallMethodAction
                 {
-                    [!CallMethodAction.TargetObjectProperty] = new Binding("ContextMenu") { Source = addScriptButton },
+                    [!CallMethodAction.TargetObjectProperty] = new Binding("ContextMenu") { Source = historyMenuButton },
                     MethodName = "Open"
                 }
             }
@@ -145,7 +145,7 @@ public partial class ScriptExecuteResultView : UserControl
                                             }
                                         }
                                     },
-                                    addScriptButton
+                                    historyMenuButton
                                 }
                             }
                         },
