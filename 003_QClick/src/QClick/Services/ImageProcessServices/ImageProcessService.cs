@@ -302,9 +302,7 @@ public class ImageProcessService : IImageProcessService
         // the image, since there is no bounds check here.
         int totalPixels = width * height * 3;
         long maxDifference = 255L * 255 * totalPixels;
-        double avgDifference = 1.0 - ((double)totalDifference / maxDifference);
-
-        return avgDifference;
+        return 1.0 - ((double)totalDifference / maxDifference);
     }
 
     public (Position?, double) FindImagePositionGrayScale(byte[] smallImageBytes, byte[] largeImageBytes, double confidence)
@@ -490,14 +488,12 @@ public class ImageProcessService : IImageProcessService
                         // that fail long.TryParse (empty, overflowing, or with non-digits) count
                         // as 0. Example: "120", "12", "1200" gives "1200". If none parse, the
                         // result is "0", not an empty string.
-                        var bestResult = new[] { result, numbersFromImage, numbersFromV2 }
+                        result = new[] { result, numbersFromImage, numbersFromV2 }
                             .Where(s => !string.IsNullOrEmpty(s))
                             .Select(s => long.TryParse(s, out var num) ? num : 0)
                             .DefaultIfEmpty(0)
                             .Max()
                             .ToString();
-                        
-                        result = bestResult;
                     }
                     
                     return result;
@@ -655,9 +651,7 @@ public class ImageProcessService : IImageProcessService
             // returned.
             string results = new string(result.Lines.SelectMany(line => line.Words).SelectMany(word => word.Text).Where(char.IsDigit).ToArray());
 
-            string numbers = new string(result.Text.Where(c => char.IsDigit(c)).ToArray());
-
-            return numbers;
+            return new string(result.Text.Where(c => char.IsDigit(c)).ToArray());
         }
         finally
         {
