@@ -144,8 +144,8 @@ namespace QClick.Globals
                         {
                             anyUpdate = true;
                             item.UpdateAt = DateTime.UtcNow.Ticks;
-                            var joscriptCopy = QSukiHelper.DeepClone(item);
-                            joscriptCopy.SyncAt = 0;
+                            var scriptCopy = QSukiHelper.DeepClone(item);
+                            scriptCopy.SyncAt = 0;
 
                             var folder = Path.Combine(AppPaths.GetAppConfigDirectory("resources"), item.ReferenceId);
                             if (!Directory.Exists(folder))
@@ -154,7 +154,7 @@ namespace QClick.Globals
                             }
                             await ResourceFileHelper.SaveJsonToFile(item, folder, scriptFileName);
                             // Marked saved only once written, so a failed write is tried again.
-                            old_scripts[item.ReferenceId] = Newtonsoft.Json.JsonConvert.SerializeObject(joscriptCopy);
+                            old_scripts[item.ReferenceId] = Newtonsoft.Json.JsonConvert.SerializeObject(scriptCopy);
                         }
                     }
                     await ProcessLoadForAScript(item);
