@@ -141,13 +141,13 @@ namespace QClick.Models
             get
             {
                 // TotalTimeExecute is in ticks. Example: 1,800,000,000 ticks is 3 minutes.
-                double convertTotalTimeExecute = new TimeSpan(TotalTimeExecute).TotalMinutes;
+                double totalMinutes = new TimeSpan(TotalTimeExecute).TotalMinutes;
 
 
                 string minutesText = "minutes";
-                if (Application.Current != null && Application.Current.TryFindResource("Minutes", out var value1))
-                    minutesText = value1?.ToString();
-                var ret = $"{Math.Round(convertTotalTimeExecute, 2)} {minutesText}";
+                if (Application.Current != null && Application.Current.TryFindResource("Minutes", out var value))
+                    minutesText = value?.ToString();
+                var ret = $"{Math.Round(totalMinutes, 2)} {minutesText}";
                 return ret;
             }
         }
