@@ -147,8 +147,7 @@ namespace QClick.Models
                 string minutesText = "minutes";
                 if (Application.Current != null && Application.Current.TryFindResource("Minutes", out var value))
                     minutesText = value?.ToString();
-                var ret = $"{Math.Round(totalMinutes, 2)} {minutesText}";
-                return ret;
+                return $"{Math.Round(totalMinutes, 2)} {minutesText}";
             }
         }
         public int TotalStepExecute { get; set; }
