@@ -35,8 +35,8 @@ namespace QClick.Models
                 // text.
                 if (LastExecuteTime > 0)
                 {
-                    DateTime dateStart = new DateTime(LastExecuteTime, DateTimeKind.Utc);
-                    return dateStart.ToLocalTime().ToString("HH:mm dd/MM/yyyy");
+                    DateTime dateLastExecute = new DateTime(LastExecuteTime, DateTimeKind.Utc);
+                    return dateLastExecute.ToLocalTime().ToString("HH:mm dd/MM/yyyy");
                 }
                 return "";
             }
@@ -48,8 +48,8 @@ namespace QClick.Models
             {
                 if (SyncAt > 0)
                 {
-                    DateTime dateStart = new DateTime(SyncAt, DateTimeKind.Utc);
-                    return dateStart.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+                    DateTime dateSync = new DateTime(SyncAt, DateTimeKind.Utc);
+                    return dateSync.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
                 }
                 return "";
             }

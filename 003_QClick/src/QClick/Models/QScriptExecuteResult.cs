@@ -99,8 +99,8 @@ namespace QClick.Models
                 }
                 else
                 {
-                    DateTime dateEnd = new DateTime(StartAt, DateTimeKind.Utc);
-                    return dateEnd.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+                    DateTime dateStart = new DateTime(StartAt, DateTimeKind.Utc);
+                    return dateStart.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
                 }
             }
         }
@@ -112,13 +112,13 @@ namespace QClick.Models
             {
                 if (FinalAt > 0)
                 {
-                    DateTime dateStart = new DateTime(FinalAt, DateTimeKind.Utc);
-                    return dateStart.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+                    DateTime dateFinal = new DateTime(FinalAt, DateTimeKind.Utc);
+                    return dateFinal.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
                 }
                 else
                 {
-                    DateTime dateEnd = new DateTime(FinalAt, DateTimeKind.Utc);
-                    return dateEnd.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+                    DateTime dateFinal = new DateTime(FinalAt, DateTimeKind.Utc);
+                    return dateFinal.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
                 }
             }
         }
@@ -178,13 +178,13 @@ namespace QClick.Models
             {
                 if (SchedulerAt > 0)
                 {
-                    DateTime dateStart = new DateTime(SchedulerAt, DateTimeKind.Utc);
-                    return dateStart.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+                    DateTime dateScheduler = new DateTime(SchedulerAt, DateTimeKind.Utc);
+                    return dateScheduler.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
                 }
                 else
                 {
-                    DateTime dateEnd = new DateTime(SchedulerAt, DateTimeKind.Utc);
-                    return dateEnd.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+                    DateTime dateScheduler = new DateTime(SchedulerAt, DateTimeKind.Utc);
+                    return dateScheduler.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
                 }
             }
         }
