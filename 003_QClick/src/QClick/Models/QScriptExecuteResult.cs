@@ -99,8 +99,8 @@ namespace QClick.Models
                 }
                 else
                 {
-                    DateTime dateEnd = new DateTime(StartAt, DateTimeKind.Utc);
-                    return dateEnd.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+                    DateTime dateStart = new DateTime(StartAt, DateTimeKind.Utc);
+                    return dateStart.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
                 }
             }
         }
@@ -112,13 +112,13 @@ namespace QClick.Models
             {
                 if (FinalAt > 0)
                 {
-                    DateTime dateStart = new DateTime(FinalAt, DateTimeKind.Utc);
-                    return dateStart.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+                    DateTime dateFinal = new DateTime(FinalAt, DateTimeKind.Utc);
+                    return dateFinal.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
                 }
                 else
                 {
-                    DateTime dateEnd = new DateTime(FinalAt, DateTimeKind.Utc);
-                    return dateEnd.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+                    DateTime dateFinal = new DateTime(FinalAt, DateTimeKind.Utc);
+                    return dateFinal.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
                 }
             }
         }
@@ -141,14 +141,13 @@ namespace QClick.Models
             get
             {
                 // TotalTimeExecute is in ticks. Example: 1,800,000,000 ticks is 3 minutes.
-                double convertTotalTimeExecute = new TimeSpan(TotalTimeExecute).TotalMinutes;
+                double totalMinutes = new TimeSpan(TotalTimeExecute).TotalMinutes;
 
 
                 string minutesText = "minutes";
-                if (Application.Current != null && Application.Current.TryFindResource("Minutes", out var value1))
-                    minutesText = value1?.ToString();
-                var ret = $"{Math.Round(convertTotalTimeExecute, 2)} {minutesText}";
-                return ret;
+                if (Application.Current != null && Application.Current.TryFindResource("Minutes", out var value))
+                    minutesText = value?.ToString();
+                return $"{Math.Round(totalMinutes, 2)} {minutesText}";
             }
         }
         public int TotalStepExecute { get; set; }
@@ -179,13 +178,13 @@ namespace QClick.Models
             {
                 if (SchedulerAt > 0)
                 {
-                    DateTime dateStart = new DateTime(SchedulerAt, DateTimeKind.Utc);
-                    return dateStart.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+                    DateTime dateScheduler = new DateTime(SchedulerAt, DateTimeKind.Utc);
+                    return dateScheduler.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
                 }
                 else
                 {
-                    DateTime dateEnd = new DateTime(SchedulerAt, DateTimeKind.Utc);
-                    return dateEnd.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+                    DateTime dateScheduler = new DateTime(SchedulerAt, DateTimeKind.Utc);
+                    return dateScheduler.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
                 }
             }
         }
