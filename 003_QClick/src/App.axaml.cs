@@ -74,7 +74,7 @@ public partial class App : Application
             {
                 if (window.Screens.Primary is { } screen)
                 {
-                    GlobalData.SreenResolution = (screen.Bounds.Width, screen.Bounds.Height);
+                    GlobalData.ScreenResolution = (screen.Bounds.Width, screen.Bounds.Height);
                     GlobalData.ScreenOriginOffset = (screen.Bounds.X, screen.Bounds.Y);
                 }
                 await login.TryAutoLogin();

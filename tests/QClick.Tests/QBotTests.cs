@@ -34,7 +34,7 @@ public class QBotTests
     {
         _server = server;
         TestApp.Reset();
-        GlobalData.SreenResolution = (400, 300);
+        GlobalData.ScreenResolution = (400, 300);
         GlobalData.ScreenOriginOffset = (0, 0);
         var mark = Png(32, 32, (0, 0));
         File.WriteAllBytes(Path.Combine(AppPaths.GetAppConfigDirectory(Path.Combine("resources", "images")), "mark.png"), mark);

@@ -10,7 +10,7 @@ namespace QClick.Common
 {
     public static class GlobalData
     {
-        public static (int width, int height) SreenResolution = (0, 0);
+        public static (int width, int height) ScreenResolution = (0, 0);
         public static (int origin_x, int origin_y) ScreenOriginOffset = (0, 0);
     }
 }

@@ -365,7 +365,7 @@ public class QBot(IMouseService mouseService, IKeyboardService keyboardService, 
     /// </summary>
     private async Task<byte[]> Capture(Step step, Run run)
     {
-        var png = screenCaptureService.Capture(GlobalData.SreenResolution.width, GlobalData.SreenResolution.height);
+        var png = screenCaptureService.Capture(GlobalData.ScreenResolution.width, GlobalData.ScreenResolution.height);
         if (GlobalUserData.SaveHistory && png.Length > 0)
             await File.WriteAllBytesAsync(Path.Combine(run.Result.FolderPath, $"{DateTime.UtcNow.Ticks}_{step.Code}.png"), png, run.Token);
         return png;
