@@ -52,5 +52,5 @@ public static class QSukiHelper
     public static T DeepClone<T>(this T source) =>
         JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(source));
 
-    public static string GetGuildID() => Guid.NewGuid().ToString();
+    public static string GetGuidID() => Guid.NewGuid().ToString();
 }

@@ -211,7 +211,7 @@ namespace QClick.Models
         /// </summary>
         public QScriptExecuteResult(QScript script)
         {
-            ID = QSukiHelper.GetGuildID();
+            ID = QSukiHelper.GetGuidID();
             UserID = script.UserID;
             UserIDExecute = GlobalUserData.userID;
             Status = ScriptExecuteResultStatus.None;
