@@ -40,7 +40,7 @@ public partial class ImageDragManagerWindow : Window
 
     protected virtual async void SetNewValue(object sender, Avalonia.Interactivity.RoutedEventArgs e)
     {
-        txtImageSource.Text= BitmapToByteArray(ImageElement.Source as Bitmap);
+        txtImageSource.Text= SaveBitmapAsNewPng(ImageElement.Source as Bitmap);
     }
     private void ImageDragManagerWindow_KeyDown(object sender, KeyEventArgs e)
     {
@@ -49,7 +49,7 @@ public partial class ImageDragManagerWindow : Window
            this.Close();
         }
     }
-    public static string BitmapToByteArray(Bitmap bitmap)
+    public static string SaveBitmapAsNewPng(Bitmap bitmap)
     {
         using (var memoryStream = new MemoryStream())
         {
@@ -302,7 +302,7 @@ public partial class ImageDragManagerWindow : Window
         target.Save(filePath);
     }
 
-    public static void SaveMemoryStreamToFileAndReturnByteArray(MemoryStream memoryStream, string filePath)
+    public static void SaveMemoryStreamToFile(MemoryStream memoryStream, string filePath)
     {
         // Đảm bảo MemoryStream ở trạng thái đúng (reset về đầu)
         memoryStream.Position = 0;

@@ -43,7 +43,7 @@ public partial class ImageManagerWindow : Window
 
     protected virtual async void SetNewValue(object sender, RoutedEventArgs e)
     {
-        txtImageSource.Text =  BitmapToByteArray(ImageElement.Source as Bitmap);
+        txtImageSource.Text =  SaveBitmapAsNewPng(ImageElement.Source as Bitmap);
     }
 
 private void ImageManagerWindow_KeyDown(object sender, KeyEventArgs e)
@@ -55,7 +55,7 @@ private void ImageManagerWindow_KeyDown(object sender, KeyEventArgs e)
 
     }
     
-    public static string BitmapToByteArray(Bitmap bitmap)
+    public static string SaveBitmapAsNewPng(Bitmap bitmap)
     {
         using (var memoryStream = new MemoryStream())
         {
@@ -371,7 +371,7 @@ private void ImageManagerWindow_KeyDown(object sender, KeyEventArgs e)
         target.Save(filePath);
     }
     
-    public static void SaveMemoryStreamToFileAndReturnByteArray(MemoryStream memoryStream, string filePath)
+    public static void SaveMemoryStreamToFile(MemoryStream memoryStream, string filePath)
     {
         // The stream is rewound so the whole content is copied. FileMode.Create overwrites an
         // existing file.
