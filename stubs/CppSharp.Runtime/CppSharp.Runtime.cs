@@ -1,5 +1,5 @@
 // Stand-in for the CppSharp.Runtime package, which is not served here. It holds only the members
-// that the generated bindings in 001_NativeFileDialogsAutoGen/src call: the UTF-8 string
+// that the generated bindings in NativeFileDialogs.AutoGen/src call: the UTF-8 string
 // marshaller of their [MarshalAs] parameters and MarshalUtil.GetString for returned strings.
 namespace CppSharp.Runtime
 {

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the native file-dialog library "nfd", which nothing here serves. It exports the
- * NFD_* entry points that 001_NativeFileDialogsAutoGen/src/nfd.cs imports and shows each dialog
+ * NFD_* entry points that NativeFileDialogs.AutoGen/src/nfd.cs imports and shows each dialog
  * by running zenity (Debian package zenity), reading the chosen paths from its output. nfd.targets
  * builds it with gcc into libnfd.so beside each program that loads it.
  */
